@@ -1,0 +1,5 @@
+namespace LorviVio.ServiceClient.LicenseProxy {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.5420")]
+    public delegate void GetModuleLicenseCompletedEventHandler(object sender, GetModuleLicenseCompletedEventArgs e);
+}
