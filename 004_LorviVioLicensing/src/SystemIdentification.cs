@@ -119,7 +119,7 @@ namespace LorviVio.Licensing
                 if (id == "")
                 {
                     // This fallback runs only when no adapter passed the filters above.
-                    string[] macAddresses = LorviVio.Licensing.NetworkIdentification.MACAddresses;
+                    string[] macAddresses = LorviVio.Licensing.NetworkIdentification.MACAddresses.ToArray();
 
                     foreach (string mac in macAddresses)
                     {
@@ -147,7 +147,7 @@ namespace LorviVio.Licensing
 
                     // After a WMI failure the ID is rebuilt from the alternate source. Any partial
                     // ID already built is kept, and these addresses are appended to it.
-                    string[] macAddresses = LorviVio.Licensing.NetworkIdentification.MACAddresses;
+                    string[] macAddresses = LorviVio.Licensing.NetworkIdentification.MACAddresses.ToArray();
 
                     foreach (string mac in macAddresses)
                     {
