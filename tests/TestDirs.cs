@@ -11,5 +11,17 @@ namespace LorviVio.Tests
             Directory.CreateDirectory(dir);
             return dir;
         }
+
+        /// <summary>The checkout's root folder, found upwards from the test assembly.</summary>
+        public static string Root
+        {
+            get
+            {
+                string dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "LorviVio.sln")))
+                    dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+                return dir;
+            }
+        }
     }
 }

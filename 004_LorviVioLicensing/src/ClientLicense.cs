@@ -357,7 +357,7 @@ namespace LorviVio.Licensing
                 this.sigAuth = application.SignatureAuthority;
 
                 fileWatch = new FileSystemWatcher(application.LicenseDirectory);
-                desktopWatch = new FileSystemWatcher(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+                desktopWatch = new FileSystemWatcher(Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop)).FullName);
 
                 fileWatch.Filter = desktopWatch.Filter = application.ShortName + ".license.*";
 
