@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Dundas.Charting.WinControl;
-using Analysis;
+using LorviVio.Analysis;
 
 namespace LorviVio.Reporting
 {
