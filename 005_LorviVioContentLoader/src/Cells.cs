@@ -172,6 +172,10 @@ namespace LorviVio.ContentLoader {
             }
         }
 
+        public static void LogException(Exception e, string message) {
+            LogException(e, message, null);
+        }
+
         /// <summary>Gets the identifier of this Cell as assigned in Excel.</summary>
         public string Id { get { return id; } }
         /// <summary>Gets the name of the worksheet the Cell is located on.</summary>

@@ -33,57 +33,57 @@ namespace LorviVio.ContentLoader {
 				typeString = typeString.Substring(0,typeString.IndexOf("(Snapshot)"));
 			}
 			EnumConverter ec = new EnumConverter(typeof(LorviVio.Reporting.ChartType));
-			// Unknown strings that are neither an enum name nor a label fall back to Bar.
-			LorviVio.Reporting.ChartType retVal = LorviVio.Reporting.ChartType.Bar;
+			// Unknown strings that are neither an enum name nor a label fall back to ColumnChartDecimal.
+			LorviVio.Reporting.ChartType retVal = LorviVio.Reporting.ChartType.ColumnChartDecimal;
 
 			try {
 				retVal = (LorviVio.Reporting.ChartType) ec.ConvertFromString(typeString);
 			} catch {
 				switch(typeString) {
-					// The plain "Bar Chart" label maps to Area, and GetTypeString maps Area back
+					// The plain "Bar Chart" label maps to AreaChart, and GetTypeString maps AreaChart back
 					// to it, so the round trip holds.
 					case BarChart:
-					retVal = LorviVio.Reporting.ChartType.Area;
+					retVal = LorviVio.Reporting.ChartType.AreaChart;
 					break;
 
 					case BarCur:
-					retVal = LorviVio.Reporting.ChartType.BarCurrency;
+					retVal = LorviVio.Reporting.ChartType.ColumnChartCurrency;
 					break;
 
 					case BarDec:
-					retVal = LorviVio.Reporting.ChartType.Bar;
+					retVal = LorviVio.Reporting.ChartType.ColumnChartDecimal;
 					break;
 
 					case PieCur:
-					retVal = LorviVio.Reporting.ChartType.PieCurrency;
+					retVal = LorviVio.Reporting.ChartType.PieChartCurrency;
 					break;
 
 					case PiePct:
-					retVal = LorviVio.Reporting.ChartType.PiePercent;
+					retVal = LorviVio.Reporting.ChartType.PieChartPercent;
 					break;
 
 					case LineCur:
-					retVal = LorviVio.Reporting.ChartType.CumulativeCurrency;
+					retVal = LorviVio.Reporting.ChartType.LineChartCurrency;
 					break;
 
 					case LineDec:
-					retVal = LorviVio.Reporting.ChartType.Cumulative;
+					retVal = LorviVio.Reporting.ChartType.LineChartDecimal;
 					break;
 
 					case LinePct:
-					retVal = LorviVio.Reporting.ChartType.CumulativePercent;
+					retVal = LorviVio.Reporting.ChartType.LineChartPercent;
 					break;
 
 					case LineChart:
-					retVal = LorviVio.Reporting.ChartType.Line;
+					retVal = LorviVio.Reporting.ChartType.LineChart;
 					break;
 
 					case LineBar:
-					retVal = LorviVio.Reporting.ChartType.LineBar;
+					retVal = LorviVio.Reporting.ChartType.LineColumnChart;
 					break;
 
 					case LineDualY:
-					retVal = LorviVio.Reporting.ChartType.LineDual;
+					retVal = LorviVio.Reporting.ChartType.LineChartDualYAxis;
 					break;
 				}
 			}
@@ -95,47 +95,47 @@ namespace LorviVio.ContentLoader {
 			// Enum values with no case here map to the Bar Chart (decimal) label.
 			string retVal = BarDec;
 			switch(ctype) {
-				case ChartType.Area:
+				case ChartType.AreaChart:
 				retVal = BarChart;
 				break;
 
-				case ChartType.BarCurrency:
+				case ChartType.ColumnChartCurrency:
 				retVal = BarCur;
 				break;
 
-				case ChartType.Bar:
+				case ChartType.ColumnChartDecimal:
 				retVal = BarDec;
 				break;
 
-				case ChartType.PieCurrency:
+				case ChartType.PieChartCurrency:
 				retVal = PieCur;
 				break;
 
-				case ChartType.PiePercent:
+				case ChartType.PieChartPercent:
 				retVal = PiePct;
 				break;
 
-				case ChartType.CumulativeCurrency:
+				case ChartType.LineChartCurrency:
 				retVal = LineCur;
 				break;
 
-				case ChartType.CumulativePercent:
+				case ChartType.LineChartPercent:
 				retVal = LinePct;
 				break;
 
-				case ChartType.Cumulative:
+				case ChartType.LineChartDecimal:
                 retVal = LineDec;
 				break;
 
-				case ChartType.Line:
+				case ChartType.LineChart:
 				retVal = LineChart;
 				break;
 
-				case ChartType.LineBar:
+				case ChartType.LineColumnChart:
 				retVal = LineBar;
 				break;
 
-				case ChartType.LineDual:
+				case ChartType.LineChartDualYAxis:
 				retVal = LineDualY;
 				break;
 			}

@@ -184,7 +184,7 @@ namespace LorviVio.ContentLoader {
 						}
 						// Currency data is less important for accuracy than any other format
 						retVal = (d < 0 ? "- " : "") + CurrencySymbol + Convert.ToDouble(Math.Abs(d)).ToString(fmtString);
-					} else if(format == DataFormat.Decimal) {
+					} else if(format == DataFormat.Number) {
 						fmtString = "#0.";
 						if(customFormat == null) {
 							double absVal = Math.Abs(d);

@@ -220,9 +220,9 @@ namespace LorviVio.ContentLoader
 		public Browser.Cursor CursorState
 		{
 			set {
-				if (value == Browser.Cursor.Normal)
+				if (value == Browser.Cursor.Ready)
 					System.Windows.Forms.Cursor.Current= Cursors.Default;
-				else if (value == Browser.Cursor.Busy)
+				else if (value == Browser.Cursor.Wait)
 					System.Windows.Forms.Cursor.Current= Cursors.WaitCursor;
 			}
 		}

@@ -139,10 +139,9 @@ namespace LorviVio.ContentLoader
 							if(worksheetName != null && worksheetName == wsNameCombo.Text)
 							{
 								Point p = ContentModule.GetCellPosition(nullCellReference);
-								// Columns accept the last index but rows exclude it, so a
-								// reference in the last row is listed in the message instead of
-								// marked.
-								if(p.X <= cells.GetLength(0) -1 && p.Y < cells.GetLength(1) - 1)
+								// References inside the sheet are marked in place; the others
+								// are listed in the message.
+								if(p.X <= cells.GetLength(0) -1 && p.Y <= cells.GetLength(1) - 1)
 								{
 									try
 									{

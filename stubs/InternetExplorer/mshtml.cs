@@ -11,7 +11,7 @@ namespace mshtml
         object Script { get; }
     }
 
-    public interface IHTMLDocument2
+    public interface IHTMLDocument2 : IHTMLDocument
     {
         IHTMLElement activeElement { get; }
         FramesCollection frames { get; }
