@@ -29,12 +29,19 @@ namespace LorviVio.Tests
         internal static ContentModule LoadSample()
         {
             string dir = TestDirs.New("module");
-            foreach (string file in Directory.GetFiles(Path.Combine(TestDirs.Root, "tests", "SampleModule")))
-                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.Model.dll"), Path.Combine(dir, "Sample.Model.dll"));
+            CopySample(dir);
             ContentModule module = new ContentModule(dir);
             module.Load("Sample");
             return module;
+        }
+
+        /// <summary>The files of the sample module, with its model assembly, into the folder.</summary>
+        internal static void CopySample(string dir)
+        {
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(Path.Combine(TestDirs.Root, "tests", "SampleModule")))
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.Model.dll"), Path.Combine(dir, "Sample.Model.dll"));
         }
 
         /// <summary>Runs the action on the dialog of type T once it shows, from its own message loop.</summary>
@@ -54,7 +61,7 @@ namespace LorviVio.Tests
             timer.Start();
         }
 
-        static T Find<T>(Control parent) where T : Control
+        internal static T Find<T>(Control parent) where T : Control
         {
             foreach (Control c in parent.Controls)
             {

@@ -51,7 +51,7 @@ namespace LorviVio.ServiceClient
 				string psStr = "Available proxy servers: ";
 
 				// ps must not be null; building the message dereferences it.
-				if (ps.ManualUri != null)
+				if (ps.ManualUri != "")
 					psStr += "Manually Entered URL = " + ps.ManualUri + ", ";
 				if (ps.IEProxyUri != null)
 					psStr += "IE Proxy Server URL = " + ps.IEProxyUri + ", ";

@@ -57,7 +57,7 @@ namespace LorviVio.Player
 			installedContent = new List<Content>();
 			preloaded = new Hashtable(5);
 			contentLookup = new Dictionary<string,Content>();
-			contentModulesKey = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\LorviVio\Player\Content Modules", true);
+			contentModulesKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\LorviVio\Player\Content Modules");
 		}
 
 		public static DateTimeFormatInfo DateFormat { get{ return dateFmt; } }
@@ -546,7 +546,7 @@ namespace LorviVio.Player
 				description = desc.FirstChild.Value;
 		
 			category = "";
-			desc = n.SelectSingleNode("description");
+			desc = n.SelectSingleNode("category");
 			if(desc != null && desc.FirstChild != null) 
 			{
 				category = desc.FirstChild.Value;
@@ -585,7 +585,7 @@ namespace LorviVio.Player
 			description = prop.SelectSingleNode("description").FirstChild.Value;
 			releaseDate = DateTime.Parse(prop.SelectSingleNode("releaseDate").FirstChild.Value, Content.dateFmt);
 			startPage = prop.SelectSingleNode("startUrl").FirstChild.Value;
-			workingDirectory = filename.Substring(0, filename.LastIndexOf(@"\"));
+			workingDirectory = Path.GetDirectoryName(filename);
 			region = prop.SelectSingleNode("region") == null ? "US" : prop.SelectSingleNode("region").InnerText;
 					
 			XmlNode modeNode = prop.SelectSingleNode("mode");

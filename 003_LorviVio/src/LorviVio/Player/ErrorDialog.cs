@@ -144,10 +144,15 @@ namespace LorviVio.Player
 			EnumConverter stateConverter = new EnumConverter(typeof(PlayerState));
 			if (error != null)
 			{
-				Win32.LaunchIE("http://www.vendor.example/PlayerAlert.aspx?ver=" + Encode(version) + "&msg=" +
-					Encode(error.Message) + "&ex=" + Encode(error.GetType().Name) + "&trc=" + Encode(exTrace) + "&state=" +
-					Encode(stateConverter.ConvertToString(Player.State)) + "&userId=" + Encode(user) + "&sysId=" + Encode(sid) +
-					"&lic=" + Encode(lic) + "&mod=" + Encode(mod) + "&os=" + Encode(SystemIdentification.OperatingSystem.ToString()));
+				// Where Internet Explorer can't be started the alert is not sent, and the dialog still shows.
+				try
+				{
+					Win32.LaunchIE("http://www.vendor.example/PlayerAlert.aspx?ver=" + Encode(version) + "&msg=" +
+						Encode(error.Message) + "&ex=" + Encode(error.GetType().Name) + "&trc=" + Encode(exTrace) + "&state=" +
+						Encode(stateConverter.ConvertToString(Player.State)) + "&userId=" + Encode(user) + "&sysId=" + Encode(sid) +
+						"&lic=" + Encode(lic) + "&mod=" + Encode(mod) + "&os=" + Encode(SystemIdentification.OperatingSystem.ToString()));
+				}
+				catch (Exception) { }
 				// Load runs before the dialog first appears, so this holds the UI thread for one
 				// second before the dialog shows.
 				System.Threading.Thread.Sleep(1000);
