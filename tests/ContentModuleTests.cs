@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -44,21 +45,28 @@ namespace LorviVio.Tests
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Sample.Model.dll"), Path.Combine(dir, "Sample.Model.dll"));
         }
 
-        /// <summary>Runs the action on the dialog of type T once it shows, from its own message loop.</summary>
-        internal static void WhenShown<T>(Action<T> action) where T : Form
+        /// <summary>
+        /// Runs the action while every window it opens, but the main one (if any), is noted (type and title),
+        /// handed to inspect and closed.
+        /// </summary>
+        internal static List<string> WithDialogs(Form player, Action action, Action<Form> inspect)
         {
+            List<string> seen = new List<string>();
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += delegate
             {
-                T form = Application.OpenForms.OfType<T>().FirstOrDefault();
-                if (form != null)
-                {
-                    timer.Stop();
-                    try { action(form); }
-                    finally { form.Close(); }
-                }
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f != player && f.Visible)
+                    {
+                        seen.Add(f.GetType().Name + ": " + f.Text);
+                        inspect(f);
+                        f.Close();
+                    }
             };
             timer.Start();
+            try { action(); }
+            finally { timer.Stop(); }
+            return seen;
         }
 
         internal static T Find<T>(Control parent) where T : Control
@@ -183,13 +191,12 @@ namespace LorviVio.Tests
 
             // The grid of the project's external data writes its edits back.
             module.ExternalData.DocumentElement.InnerXml = "<disk><year>2026</year><cost>400</cost></disk><disk><year>2027</year><cost>500</cost></disk>";
-            WhenShown<DataGridDialog>(dialog =>
+            WithDialogs(null, () => module.ShowGridFromProject("disk", false), dialog =>
             {
                 System.Data.DataView rows = (System.Data.DataView)Find<DataGrid>(dialog).DataSource;
                 rows[0]["cost"] = "450";
                 Find<Button>(dialog).PerformClick();
             });
-            module.ShowGridFromProject("disk", false);
             Assert.Equal("450", module.ExternalData.SelectSingleNode("/external/disk[year='2026']/cost").InnerText);
             Assert.True(ContentModule.Modified);
 
@@ -199,7 +206,7 @@ namespace LorviVio.Tests
             module.Browser.Navigate(null);
             string popupUrl = null;
             HTMLWindowScript script = null;
-            WhenShown<WebDialog>(dialog =>
+            WithDialogs(null, () => module.ShowPopup("details.htm"), dialog =>
             {
                 AxWebBrowser browser = Find<AxWebBrowser>(dialog);
                 popupUrl = browser.LocationURL;
@@ -208,7 +215,6 @@ namespace LorviVio.Tests
                 script = (HTMLWindowScript)page.Script;
                 Find<Button>(dialog).PerformClick();
             });
-            module.ShowPopup("details.htm");
             Assert.Equal(new Uri(Path.Combine(module.WorkingDirectory, "details.htm")).AbsoluteUri, popupUrl);
             Assert.Equal(new[] { "SetData", "CommitChanges" }, script.Calls.Select(c => c.Key));
             Assert.Equal(new object[] { "Inputs_B2", "4" }, script.Calls[0].Value);

@@ -11,30 +11,6 @@ namespace LorviVio.Tests
 {
     public class PlayerTests
     {
-        /// <summary>
-        /// Runs the action while every window it opens, but the Player, is noted (type and title),
-        /// handed to inspect and closed.
-        /// </summary>
-        static List<string> WithDialogs(Form player, Action action, Action<Form> inspect)
-        {
-            List<string> seen = new List<string>();
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f != player && f.Visible)
-                    {
-                        seen.Add(f.GetType().Name + ": " + f.Text);
-                        inspect(f);
-                        f.Close();
-                    }
-            };
-            timer.Start();
-            try { action(); }
-            finally { timer.Stop(); }
-            return seen;
-        }
-
         /// <summary>A clean user profile for the Player, with the sample module installed in its content folder.</summary>
         static Player.Player NewPlayer()
         {
@@ -53,7 +29,7 @@ namespace LorviVio.Tests
         public void StartAsksToRegisterAndTheLicenseServerRefuses()
         {
             Player.Player player = NewPlayer();
-            List<string> seen = WithDialogs(player, player.Start, f => { });
+            List<string> seen = ContentModuleTests.WithDialogs(player, player.Start, f => { });
 
             Assert.Equal("MessageBoxForm: Please Register", seen[0]);
             Assert.Equal("StartupDialog: LorviVio Player", seen.Last());
@@ -65,7 +41,7 @@ namespace LorviVio.Tests
             // Registered, the Player asks the license server, which refuses; it offers to register again.
             using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\LorviVio\Player", true))
                 key.SetValue("Registered", "true");
-            seen = WithDialogs(player, () => Assert.False(new PlayerLicenseMgr(Registry.CurrentUser.OpenSubKey(@"Software\LorviVio\Player"), player).CheckLicense(true)), f => { });
+            seen = ContentModuleTests.WithDialogs(player, () => Assert.False(new PlayerLicenseMgr(Registry.CurrentUser.OpenSubKey(@"Software\LorviVio\Player"), player).CheckLicense(true)), f => { });
             Assert.Equal(new[] { "ReregisterDlg: Register Again" }, seen);
             Assert.False(File.Exists(Path.Combine(player.LicenseDirectory, "Player.license.xml")));
             player.Dispose();
@@ -75,12 +51,12 @@ namespace LorviVio.Tests
         public void InstalledUnlicensedModuleIsListedButNotOpened()
         {
             Player.Player player = NewPlayer();
-            WithDialogs(player, player.Start, f => { });
+            ContentModuleTests.WithDialogs(player, player.Start, f => { });
             Assert.Equal("Sample Storage Costs", Content.InstalledContent.Single().Title);
 
             ListViewItem row = null;
             Button newProject = null;
-            WithDialogs(player, () => new InstalledModulesDialog(player).ShowDialog(player), f =>
+            ContentModuleTests.WithDialogs(player, () => new InstalledModulesDialog(player).ShowDialog(player), f =>
             {
                 ListView list = ContentModuleTests.Find<ListView>(f);
                 row = list.Items[0];
@@ -90,7 +66,7 @@ namespace LorviVio.Tests
             Assert.Equal(new[] { "Sample Storage Costs", "1.00", "No valid license" }, new[] { row.Text, row.SubItems[1].Text, row.SubItems[3].Text });
             Assert.False(newProject.Enabled);
 
-            List<string> seen = WithDialogs(player, () => player.OpenContentModule(Content.InstalledContent[0], false), f => { });
+            List<string> seen = ContentModuleTests.WithDialogs(player, () => player.OpenContentModule(Content.InstalledContent[0], false), f => { });
             Assert.Equal(new[] { "MessageBoxForm: Content Module" }, seen);
             Assert.Null(Content.ActiveContent);
             player.Dispose();

@@ -383,8 +383,9 @@ namespace LorviVio.Player
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
-			state = PlayerState.Closing;
 			e.Cancel = !CloseContentModule();
+			if (!e.Cancel)
+				state = PlayerState.Closing;
 			base.OnClosing(e);
 		}
 		#endregion
