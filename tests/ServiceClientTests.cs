@@ -67,12 +67,21 @@ namespace LorviVio.Tests
             Assert.Equal(license, File.ReadAllText(Path.Combine(app.LicenseDirectory, "Sample.license.xml")));
         }
 
+        /// <summary>A proxy that a request to this machine goes through too: WebProxy never proxies a loopback address.</summary>
+        class UnbypassedProxy : WebProxy, IWebProxy
+        {
+            public UnbypassedProxy(string address) : base(address) { }
+            public new Uri GetProxy(Uri destination) { return Address; }
+            public new bool IsBypassed(Uri host) { return false; }
+        }
+
         [Fact]
         public void UnreachableServiceIsLoggedWithTheReason()
         {
             string dir = TestDirs.New("contact");
-            Assert.False(ServiceClient.ServiceClient.Contact((WebProxy)null, 1, dir));
-            Assert.Contains("WebException (Timeout)", File.ReadAllText(Path.Combine(dir, "Contact.log")));
+            // A proxy on a local port where nothing listens: the connection is refused, however fast the machine.
+            Assert.False(ServiceClient.ServiceClient.Contact(new UnbypassedProxy("http://127.0.0.1:9"), 21000, dir));
+            Assert.Contains("WebException (Connection Failure", File.ReadAllText(Path.Combine(dir, "Contact.log")));
         }
 
         [Fact]
