@@ -22,6 +22,8 @@ namespace LorviVio.Tests
             Assert.Equal(10.0, (double)bounds.Rows[0]["Upper Bound"], 10);  // a flat window has no spread
             Assert.True((double)bounds.Rows[3]["Upper Bound"] > 40);
             Assert.True((double)bounds.Rows[3]["Lower Bound"] >= 0);
+            // Rounding can't make the spread of a flat window of 0.1s negative, and so NaN.
+            Assert.Equal(0.1, (double)Stats.ErrorBounds(new double[] { 0.1, 0.1, 0.1 }, 1).Rows[1]["Upper Bound"], 10);
         }
     }
 }

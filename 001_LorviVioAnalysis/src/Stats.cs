@@ -174,8 +174,9 @@ namespace LorviVio.Analysis {
 			foreach (double d in numbers)
 				acc += Math.Pow(d, 2);
 			// This is the population deviation, sqrt(mean of squares - square of mean). For
-			// example, {1, 3} gives sqrt(5 - 4) = 1.
-			return Math.Sqrt(acc / numbers.Length - Math.Pow(avg, 2));
+			// example, {1, 3} gives sqrt(5 - 4) = 1. Rounding can take the difference of equal
+			// values just below 0, so it is floored at 0.
+			return Math.Sqrt(Math.Max(0, acc / numbers.Length - Math.Pow(avg, 2)));
 		}
 
 		public static double StandardDeviation(int[] numbers) {
@@ -191,7 +192,7 @@ namespace LorviVio.Analysis {
 			double acc = 0;
 			foreach (decimal d in numbers)
 				acc += Math.Pow(Convert.ToDouble(d), 2);
-			return Convert.ToDecimal(Math.Sqrt(acc / numbers.Length - Math.Pow(Convert.ToDouble(avg), 2)));
+			return Convert.ToDecimal(Math.Sqrt(Math.Max(0, acc / numbers.Length - Math.Pow(Convert.ToDouble(avg), 2))));
 		}
 		#endregion
 
