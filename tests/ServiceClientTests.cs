@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 using LorviVio.Licensing;
 using LorviVio.ServiceClient;
+using Microsoft.Win32;
 using Xunit;
 
 namespace LorviVio.Tests
@@ -65,6 +67,19 @@ namespace LorviVio.Tests
             Assert.False(app.ServiceMgr.DoesUserHaveLicense(SampleId));
             Assert.Null(app.ServiceMgr.GetLicense("user@vendor.example"));
             Assert.Equal(license, File.ReadAllText(Path.Combine(app.LicenseDirectory, "Sample.license.xml")));
+        }
+
+        [Fact]
+        public void ProxySettingsCreateTheirKeyAndEncryptThePassword()
+        {
+            string keyName = @"Software\LorviVioTests\" + Guid.NewGuid().ToString("N");
+            ProxySettings settings = new ProxySettings();
+            settings.RegistryKey = keyName;   // not there yet
+            settings.Password = "pa55word";
+            Assert.Equal("pa55word", settings.Password);
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(keyName + @"\ProxySettings"))
+                Assert.DoesNotContain("pa55word", Encoding.Unicode.GetString(Convert.FromBase64String((string)key.GetValue("ProxyAuth"))));
+            Registry.CurrentUser.DeleteSubKeyTree(keyName);
         }
 
         /// <summary>A proxy that a request to this machine goes through too: WebProxy never proxies a loopback address.</summary>

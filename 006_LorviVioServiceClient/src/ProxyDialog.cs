@@ -59,6 +59,7 @@ namespace LorviVio.ServiceClient
 			urlEdit.Text         = ps.ManualUri;
 			usernameEdit.Text    = ps.UserName;
 			passwordEdit.Text    = ps.Password;
+			manualProxyCheck.Checked = urlEdit.Enabled = urlEdit.Text != "";
 			
 			// Authentication shows as in use only when a user name is stored. A stored password
 			// without one leaves the box unchecked and is cleared on OK.
@@ -162,8 +163,7 @@ namespace LorviVio.ServiceClient
 
 		private void manualProxyCheck_Click(object sender, System.EventArgs e)
 		{
-			// urlEdit starts disabled even when a manual URL was loaded, and only this handler
-			// enables it.
+			// urlEdit starts enabled only when a manual URL was loaded; this handler follows the box.
 			urlEdit.Enabled = manualProxyCheck.Checked;
 		}
 

@@ -155,6 +155,7 @@ namespace LorviVio.ServiceClient
             {
                 if (value == null)
                 {
+                    this.manualProxyServer = null;
                     this.proxyKey.DeleteValue("ProxyServer", false);
                     this.overrideProxy = false;
                     this.proxyKey.SetValue("OverrideProxy", "false");
@@ -211,7 +212,10 @@ namespace LorviVio.ServiceClient
                 if (this.proxyKey.GetValue("ProxyAuth") != null)
                 {
                     string p = this.proxyKey.GetValue("ProxyAuth").ToString();
-                    password = Encoding.Unicode.GetString(Convert.FromBase64String(p));
+                    // Only this user can decrypt the stored password; one that can't be read back
+                    // is taken as not set.
+                    try { password = Encoding.Unicode.GetString(ProtectedData.Unprotect(Convert.FromBase64String(p), null, DataProtectionScope.CurrentUser)); }
+                    catch (CryptographicException) { }
                     password = password == null ? "" : password;
                 }
 
@@ -225,7 +229,7 @@ namespace LorviVio.ServiceClient
                     return;
                 }
 
-                byte[] b = Encoding.Unicode.GetBytes(value);
+                byte[] b = ProtectedData.Protect(Encoding.Unicode.GetBytes(value), null, DataProtectionScope.CurrentUser);
                 string p = Convert.ToBase64String(b, 0, b.Length);
                 this.proxyKey.SetValue("ProxyAuth", p);
                 return;
@@ -289,12 +293,14 @@ namespace LorviVio.ServiceClient
         {
             set
             {
-				RegistryKey app = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(value, true); 
+				RegistryKey app = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(value); 
+                if(proxyKey != null) proxyKey.Close();
                 this.proxyKey = app.OpenSubKey("ProxySettings", true);
                 if(proxyKey == null)
                 {
                     proxyKey = app.CreateSubKey("ProxySettings");
                 }
+                app.Close();
             }
         }
 
@@ -556,9 +562,14 @@ namespace LorviVio.ServiceClient
                 {
                     if (ieProxyServer != null)
                     {
-
-                        w = new WebProxy(ieProxyServer, true, null, c);
-                        connected = TestProxySetting(w);
+                        try
+                        {
+                            w = new WebProxy(ieProxyServer, true, null, c);
+                            connected = TestProxySetting(w);
+                        }
+                        catch (UriFormatException)
+                        {
+                        }
                     }
 
                     if (connected)

@@ -11,6 +11,7 @@ using LorviVio.ServiceClient.DiscoveryProxy;
 using LorviVio.ServiceClient.LicenseProxy;
 using LorviVio.Licensing;
 using System.Xml;
+using System.Web;
 
 namespace LorviVio.ServiceClient
 {
@@ -130,7 +131,7 @@ namespace LorviVio.ServiceClient
 					case WebExceptionStatus.ServerProtocolViolation:
 						contactError = "WebException (Server Protocol Violalation - ";
 						response = (HttpWebResponse) e.Response;
-						contactError = contactError + response.StatusCode + " " + response.StatusDescription + ")";
+						contactError = contactError + (response == null ? "" : response.StatusCode + " " + response.StatusDescription) + ")";
 						break;
 					case WebExceptionStatus.Success:
 						contactError = "WebException (Success? - ";
@@ -488,15 +489,15 @@ namespace LorviVio.ServiceClient
 
 	      Win32.LaunchIE(registrationUrl + @"?sid=" + SoftwareIdentification.Id 
 				+ @"&ver=" + application.Version 
-				+ ((toolName == null) ? "" : @"&tool=" + toolName) 
+				+ ((toolName == null) ? "" : @"&tool=" + HttpUtility.UrlEncode(toolName)) 
 				+ @"&mac=" + SystemIdentification.Id 
-				+ @"&os=" + SystemIdentification.OperatingSystem.Name 
-				+ @"&sp=" + SystemIdentification.OperatingSystem.ServicePack 
+				+ @"&os=" + HttpUtility.UrlEncode(SystemIdentification.OperatingSystem.Name) 
+				+ @"&sp=" + HttpUtility.UrlEncode(SystemIdentification.OperatingSystem.ServicePack) 
 				+ @"&ie=" + SystemIdentification.IEVersion
 				+ @"&mem=" + SystemIdentification.Memory
-				+ @"&proc=" + SystemIdentification.Processor.Trim()
+				+ @"&proc=" + HttpUtility.UrlEncode(SystemIdentification.Processor.Trim())
 				+ @"&drv=" + driveLetter 
-				+ @"&folder=" + dir);
+				+ @"&folder=" + HttpUtility.UrlEncode(dir));
 		}
 
 		public bool Contact(int timeout)

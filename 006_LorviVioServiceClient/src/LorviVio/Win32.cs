@@ -33,13 +33,14 @@ namespace LorviVio
 
 		internal static void LaunchIE(string url)
 		{
-			// OpenSubKey returns null when the key is absent, so a machine without this entry
-			// fails here with NullReferenceException.
+			// OpenSubKey returns null when the key is absent.
 			RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\iexplore.exe");
-			string path = rk.GetValue("Path").ToString();
+			if(rk == null)
+				throw new Exception("Internet Explorer is not installed or cannot be found.");
+			string path = rk.GetValue("Path").ToString().TrimStart(';');
 			rk.Close();
 			// The App Paths "Path" value can list several directories separated by semicolons;
-			// only the first is used, e.g. "C:\A;C:\B" becomes "C:\A".
+			// only the first is used, e.g. "C:\A;C:\B" or ";C:\A;C:\B" becomes "C:\A".
 			if(path.IndexOf(";")!= -1) 
 			{
 				path = path.Substring(0, path.IndexOf(";"));
@@ -50,7 +51,7 @@ namespace LorviVio
 		internal static void LaunchWord(string filename)
 		{
 			RegistryKey rk = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\Winword.exe");
-			string path = rk.GetValue("Path").ToString();
+			string path = rk.GetValue("Path").ToString().TrimStart(';');
 			rk.Close();
 			if(path.IndexOf(";")!= -1) 
 			{
@@ -63,7 +64,7 @@ namespace LorviVio
 
 		internal static void LaunchNotepad(string filename, string workingDir)
 		{
-			Win32.CreateProcess(@"c:\winnt\system32\notepad.exe" , filename, workingDir );
+			Win32.CreateProcess(Path.Combine(Environment.SystemDirectory, "notepad.exe") , filename, workingDir );
 		}
 
 
@@ -92,15 +93,15 @@ namespace LorviVio
 			internal ushort    showWindow; 
 			internal ushort    reserved2; 
 			internal IntPtr      reserved3; 
-			internal uint      hStdInput; 
-			internal uint      hStdOutput; 
-			internal uint      hStdError; 
+			internal IntPtr    hStdInput; 
+			internal IntPtr    hStdOutput; 
+			internal IntPtr    hStdError; 
 		} 
  
 		internal struct ProcessInfo
 		{
-			internal uint    hProcess;
-			internal uint    hThread; 
+			internal IntPtr  hProcess;
+			internal IntPtr  hThread; 
 			internal uint    processId;
 			internal uint    threadId; 
 		}
@@ -136,9 +137,9 @@ namespace LorviVio
 			si.showWindow = 0;
 			si.reserved2 = 0;
 			si.reserved3 = (IntPtr)0;
-			si.hStdInput = 0;
-			si.hStdOutput = 0;
-			si.hStdError = 0;
+			si.hStdInput = IntPtr.Zero;
+			si.hStdOutput = IntPtr.Zero;
+			si.hStdError = IntPtr.Zero;
 			return si;
 		}
 
