@@ -290,9 +290,10 @@ namespace LorviVio.Player
 					if(File.Exists(propertiesFilename))
 					{
 						Content obj = new Content(app, propertiesFilename, modShortName);								
+						if(contentLookup.ContainsKey(obj.ShortName))
+							Content.InstalledContent.Remove(contentLookup[obj.ShortName]);
 						Content.InstalledContent.Add(obj);
-						if(!contentLookup.ContainsKey(obj.ShortName))
-							contentLookup.Add(obj.ShortName, obj);
+						contentLookup[obj.ShortName] = obj;
 
 						success = true;
 					}
@@ -632,9 +633,10 @@ namespace LorviVio.Player
 				try
 				{
 					application.UpdateProgress("Installing Update...");
-					Content.Install(application, Download(), this.Id, this.Title, this.ShortName);
+					updated = Content.Install(application, Download(), this.Id, this.Title, this.ShortName);
 
-					MessageBox.Show(application.TopForm, title + " has been updated successfully");
+					if(updated)
+						MessageBox.Show(application.TopForm, title + " has been updated successfully");
 				}
 				catch(Exception e)
 				{
@@ -685,6 +687,7 @@ namespace LorviVio.Player
 						}
 					}
 					catch(NullReferenceException) { } // if there's no Display Name, just go to next key
+					finally { kn.Close(); }
 				}
 
 				if(processId != 0)
@@ -696,8 +699,8 @@ namespace LorviVio.Player
 					}
 
 					retval = !File.Exists(Path.Combine(installDirectory, "properties." + shortName + ".xml"));
-					if(!retval)
-						progUninstall.DeleteSubKey(this.id.ToString()); 
+					if(retval)
+						contentModulesKey.DeleteSubKey(this.id.ToString(), false); 
 				}
 				else
 					throw new Exception("Could not launch the uninstaller for " + this.title + ". Please contact LorviVio technical support at support@vendor.example.");

@@ -123,7 +123,7 @@ namespace QUAMENIX.Windows.Forms
 
 		protected override int OnCompare(string lhs, string rhs)
 		{
-            return (int)(Int32.Parse(lhs, NumberStyles.Number) - Int32.Parse(rhs, NumberStyles.Number));
+            return Int32.Parse(lhs, NumberStyles.Number).CompareTo(Int32.Parse(rhs, NumberStyles.Number));
 		}
 
 	}//class ListViewInt32Sort
