@@ -96,6 +96,14 @@ namespace LorviVio.Tests
             Assert.Equal("summary.xslt", module.ReportTemplates.Single().FileName);
             Assert.Equal(new Point(1, 4), ContentModule.GetCellPosition("Inputs_B5"));
 
+            // A lookup of keys 10, 20, 30 to 1, 2, 3 finds no value below the first key, nor an exact one that is missing.
+            Cell[,] table = new Cell[2, 3];
+            for (int i = 0; i < 3; i++) { table[0, i] = new DoubleCell(10.0 * (i + 1)); table[1, i] = new DoubleCell(i + 1.0); }
+            Assert.Equal(2.0, (double)XCel.Lookup(25.0, table, 2.0, true, false));
+            Assert.Equal(3.0, (double)XCel.Lookup(99.0, table, 2.0, true, false));
+            Assert.Null(XCel.Lookup(5.0, table, 2.0, true, false));
+            Assert.Null(XCel.Lookup(25.0, table, 2.0, true, true));
+
             // A cell the model lacks is a content module error, and is noted as a null reference.
             Assert.Throws<ArgumentException>(() => module.Get("Costs_A2"));
             Assert.True(ContentModule.NullCellReferences.Contains("Costs_A2"));
@@ -186,19 +194,33 @@ namespace LorviVio.Tests
                 Assert.Equal("NullCellReference", table.Rows[1]["A"]);
                 Assert.EndsWith("(1 Null Cell References)", sheets.Text);
             }
+            // A sheet one column wider than the column letters still shows.
+            using (WorksheetDialog wide = new WorksheetDialog(new System.Collections.Hashtable { { "Wide", new Cell[257, 1] } }))
+            {
+                Assert.Empty(WithDialogs(null, () => { Find<ComboBox>(wide).SelectedItem = "Wide"; }, f => { }));
+                Assert.Equal(257, ((System.Data.DataView)Find<DataGrid>(wide).DataSource).Table.Columns.Count);
+            }
             using (CellDiagnosticDialog details = new CellDiagnosticDialog("Costs_B1"))
                 Assert.Contains("Value: 1350", Find<TextBox>(details).Text);
 
-            // The grid of the project's external data writes its edits back.
-            module.ExternalData.DocumentElement.InnerXml = "<disk><year>2026</year><cost>400</cost></disk><disk><year>2027</year><cost>500</cost></disk>";
+            // The grid of the project's external data writes its edits back, keeps the other data and exports only when asked to.
+            module.ExternalData.DocumentElement.InnerXml = "<disk><year>2026</year><cost>400</cost></disk><disk><year>2027</year><cost>500</cost></disk><tape year=\"2026\" cost=\"100\"/>";
+            bool exportable = true;
             WithDialogs(null, () => module.ShowGridFromProject("disk", false), dialog =>
             {
                 System.Data.DataView rows = (System.Data.DataView)Find<DataGrid>(dialog).DataSource;
                 rows[0]["cost"] = "450";
+                exportable = Find<StatusBar>(dialog).Controls.OfType<Button>().Single(b => b.Text == "Export").Enabled;
                 Find<Button>(dialog).PerformClick();
             });
             Assert.Equal("450", module.ExternalData.SelectSingleNode("/external/disk[year='2026']/cost").InnerText);
+            Assert.Equal("100", module.ExternalData.SelectSingleNode("/external/tape/@cost").Value);
+            Assert.False(exportable);
             Assert.True(ContentModule.Modified);
+            // Data kept in attributes has its columns too.
+            int columns = 0;
+            WithDialogs(null, () => module.ShowGridFromProject("tape", false), dialog => columns = Find<DataGrid>(dialog).TableStyles[0].GridColumnStyles.Count);
+            Assert.Equal(2, columns);
 
             // A pop-up page opens in its own browser; closing it commits the page's data.
             Host host = new Host();

@@ -247,7 +247,10 @@ namespace LorviVio.ContentLoader {
 
         public override bool Equals(object obj) {
             bool eq = false;
-            if(obj is Cell || obj is int || obj is double || obj is string) eq = (Cell)obj==this;
+            if(obj is Cell) eq = (Cell)obj==this;
+            else if(obj is int) eq = this==(int)obj;
+            else if(obj is double) eq = this==(double)obj;
+            else if(obj is string) eq = this==(string)obj;
             return eq;
         }
 

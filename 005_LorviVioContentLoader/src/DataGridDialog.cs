@@ -117,7 +117,7 @@ namespace LorviVio.ContentLoader
             {
                 // add a table style
                 style = new DataGridTableStyle();
-                style.MappingName = dataView.Table==null ? xpath.Substring(xpath.LastIndexOf("/")) : dataView.Table.TableName;
+                style.MappingName = dataView.Table==null ? xpath.Substring(xpath.LastIndexOf("/")+1) : dataView.Table.TableName;
                 style.AlternatingBackColor = Color.LightGray;
                 dataGrid.TableStyles.Add(style);
             }
@@ -278,9 +278,9 @@ namespace LorviVio.ContentLoader
 			//we know that root element in the xml document is always 'results'
 			XmlNode mainNode = schemaDoc.SelectSingleNode("//xs:element[@name='" + xpath.Substring(xpath.LastIndexOf("/")+1) + "']", nm);
 			
-			// Nested element declarations of the record become the columns, in schema order. For
-			// example, xpath "/external/item" looks up the declaration named "item".
-			XmlNodeList hdrNodes = mainNode.SelectNodes(".//xs:element", nm);
+			// Nested element and attribute declarations of the record become the columns, in schema
+			// order. For example, xpath "/external/item" looks up the declaration named "item".
+			XmlNodeList hdrNodes = mainNode.SelectNodes(".//xs:element|.//xs:attribute", nm);
 			columnNames = new string[hdrNodes.Count];
 			
 			//create column header styles
@@ -305,8 +305,9 @@ namespace LorviVio.ContentLoader
             if (e.ListChangedType == ListChangedType.ItemChanged || e.ListChangedType == ListChangedType.ItemDeleted)
             {
                 // Only edits and deletions count as changes. In read-only mode the flag and the
-                // button always stay false.
-                exportButton.Enabled = modified = !readOnly;
+                // button always stay false; in module mode the button is Export and keeps its state.
+                modified = !readOnly;
+                if (fileName != null) exportButton.Enabled = modified;
             }
         }
 
@@ -321,9 +322,12 @@ namespace LorviVio.ContentLoader
 			{
 				//write back to the original document
 				results.InnerXml = dataSet.GetXml();
-				// Replaces every child of the queried nodes' parent with the edited rows, so other
-				// children of that parent are replaced as well.
-				parentNode.InnerXml = results.DocumentElement.InnerXml;
+				// Replaces the queried nodes with the edited rows; other children of their parent stay.
+				foreach (XmlNode aNode in queryResults)
+					parentNode.RemoveChild(aNode);
+				XmlDocumentFragment rows = doc.CreateDocumentFragment();
+				rows.InnerXml = results.DocumentElement.InnerXml;
+				parentNode.AppendChild(rows);
 
 				if (cm != null) ContentModule.Modified = true;
 
@@ -367,7 +371,7 @@ namespace LorviVio.ContentLoader
                 // The title is escaped so that quotes or angle brackets cannot break the attribute
                 // markup.
                 doc.LoadXml("<ProjectData module=\""+ System.Security.SecurityElement.Escape(ContentModule.ActiveModule.Title) + "\"></ProjectData>");
-				doc.CreateXmlDeclaration("1.0", "UTF-8", null);
+				doc.InsertBefore(doc.CreateXmlDeclaration("1.0", "UTF-8", null), doc.DocumentElement);
 				doc.DocumentElement.InnerXml = results.DocumentElement.InnerXml;
 
 				doc.Save(saveFileDialog.FileName);

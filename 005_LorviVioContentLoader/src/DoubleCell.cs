@@ -279,7 +279,7 @@ namespace LorviVio.ContentLoader {
 					// Values that cannot be converted to double compare unequal instead of
 					// throwing.
 					retVal = (obj != null && Convert.ToDouble(obj) == (double) this.RawData);
-				} catch(FormatException) {}
+				} catch(FormatException) {} catch(InvalidCastException) {}
 			}
 			return retVal;
 		}

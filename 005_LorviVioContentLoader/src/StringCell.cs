@@ -283,19 +283,17 @@ namespace LorviVio.ContentLoader
 
 		static public bool operator >  (StringCell a, Cell b)
 		{
-			// Greater-than compares with case, while the other ordering operators ignore it, so
-			// "a" > "B" and "a" <= "B" can both hold.
-			return (System.Collections.Comparer.Default.Compare(a.RawData.ToString(), b.RawData.ToString()) > 0);
+			return (System.Collections.CaseInsensitiveComparer.Default.Compare(a.RawData.ToString(), b.RawData.ToString()) > 0);
         }
 
 		static public bool operator >  (StringCell a, string b)
 		{
-			return (System.Collections.Comparer.Default.Compare(a.RawData.ToString(), b) > 0);
+			return (System.Collections.CaseInsensitiveComparer.Default.Compare(a.RawData.ToString(), b) > 0);
         }
 
 		static public bool operator >  (string a, StringCell b)
 		{
-			return (System.Collections.Comparer.Default.Compare(a, b.RawData.ToString()) > 0);
+			return (System.Collections.CaseInsensitiveComparer.Default.Compare(a, b.RawData.ToString()) > 0);
         }
 
 		static public bool operator <  (StringCell a, Cell b)

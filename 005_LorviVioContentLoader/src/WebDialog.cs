@@ -109,8 +109,8 @@ namespace LorviVio.ContentLoader
 				}
 				catch (Exception x)
 				{
-					// Commit errors are swallowed; the refresh and close still run.
-					string error= x.Message;
+					// Commit errors are reported; the refresh and close still run.
+					MessageBox.Show(this, "Your changes could not be saved: " + x.Message, "Content Module");
 				}
 				finally
 				{

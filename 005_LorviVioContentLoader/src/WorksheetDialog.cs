@@ -173,7 +173,7 @@ namespace LorviVio.ContentLoader
 								
 								column.HeaderText = 
 									column.MappingName = 
-										ContentModule.columnArray[h].ToUpper();
+										(h < ContentModule.columnArray.Length ? ContentModule.columnArray[h].ToUpper() : "...");
 								tableStyle.GridColumnStyles.Add(column);
 							}
 							dataGrid.TableStyles.Add(tableStyle);

@@ -428,16 +428,13 @@ namespace LorviVio.ContentLoader
                             throw;
                         }
                     }
-                    // When no key matched or passed the value, i ends at comparisons and is pulled
-                    // back to the last key, so that key's entry is returned.
-                    if (i == comparisons) i--;
-                    if (i >= 0)
+                    // When no key matched or passed the value, i ends at comparisons. When i became
+                    // -1, the very first key already exceeded the lookup value; both leave ret null.
+                    if (i >= 0 && i < comparisons)
                     {
                         ret = vertical ? table[index, i] : table[i, index];
                     }
-                    // ret is still null here only when i became -1, meaning the very first key
-                    // already exceeded the lookup value.
-                    if (ret == null && !exact) // if we're not exact, and we didn't get a match, use the last value (< previous > comparison)
+                    if (ret == null && !exact && i == comparisons) // if we're not exact, and every key is below the value, use the last value (< previous > comparison)
                     {
                         ret = vertical ? table[index, comparisons - 1] : table[comparisons - 1, index];
                     }
