@@ -104,6 +104,18 @@ namespace LorviVio.Tests
             Assert.Null(XCel.Lookup(5.0, table, 2.0, true, false));
             Assert.Null(XCel.Lookup(25.0, table, 2.0, true, true));
 
+            // Data model queries find the module's files from any folder, and give text and numbers only where there are.
+            File.WriteAllText(Path.Combine(module.WorkingDirectory, "extra.xml"), "<a><n>12a5</n><m>7</m></a>");
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                Assert.Equal("7", BelriVex.Xml.Query("extra.xml", "/a/m"));
+                Assert.Equal("7", BelriVex.Xml.Query("extra.xml", "string(/a/m)"));
+                Assert.Equal(-1, BelriVex.Xml.QueryN("extra.xml", "/a/n"));
+            }
+            finally { Directory.SetCurrentDirectory(cwd); }
+
             // A cell the model lacks is a content module error, and is noted as a null reference.
             Assert.Throws<ArgumentException>(() => module.Get("Costs_A2"));
             Assert.True(ContentModule.NullCellReferences.Contains("Costs_A2"));

@@ -294,6 +294,8 @@ namespace BelriVex
                 // for the size message.
                 if (matrix2.Length == 0)
                     diagMsg = "Second input matrix is of 0 length.";
+                else if (matrix1.Length == 0)
+                    diagMsg = "First input matrix is of 0 length.";
                 else
                     diagMsg = "Input matrices (" + matrix1[0].Id + " to " + matrix1[matrix1.Length - 1].Id + " and " + matrix2[0].Id + " to " + matrix2[matrix2.Length - 1].Id + ") are of a different size";
                 throw new Exception(diagMsg);

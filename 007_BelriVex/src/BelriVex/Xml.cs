@@ -19,7 +19,7 @@ namespace BelriVex
     /// leading-point form such as ".5". Exponents, thousands separators and surrounding spaces fail
     /// the match.
     /// </summary>
-    private static Regex reDouble               = new Regex(@"^[+-]?((\d{1,16}(.\d{0,16})?)|(.\d{1,16}))$");
+    private static Regex reDouble               = new Regex(@"^[+-]?((\d{1,16}(\.\d{0,16})?)|(\.\d{1,16}))$");
 
     /// <summary>
     /// Keyed by the file path string exactly as passed, so two spellings of the same file load two
@@ -207,11 +207,13 @@ namespace BelriVex
     {
       if (!docLookup.ContainsKey(file))
       {
-        if (File.Exists(file))
+        // The file is found as CachedDocument finds it, in the module's folder or the data model
+        // folder. It is cached only if it exists; a missing file is not remembered, so later calls
+        // check the disk again.
+        CachedDocument doc = new CachedDocument(file);
+        if (doc.Filename != null)
         {
-          // The file is cached only if it exists; a missing file is not remembered, so later calls
-          // check the disk again.
-          docLookup.Add(file, new CachedDocument(file));
+          docLookup.Add(file, doc);
         }
         else
         {

@@ -69,11 +69,11 @@ namespace LorviVio.Xml
                 else if (Document != null)  //otherwise, make a new query
                 {
                     System.Xml.XPath.XPathNavigator nav = doc.CreateNavigator();
-                    // Numeric XPath results such as count() or sum() come back as a double and are
-                    // returned as text; node-set and string results fall through to SelectNodes.
+                    // Number, string and boolean XPath results such as count(), string() or
+                    // boolean() are returned as text; node-set results fall through to SelectNodes.
                     object result = nav.Evaluate(xpath);
 
-                    if (result is double)
+                    if (!(result is System.Xml.XPath.XPathNodeIterator))
                         val = result.ToString();
                     else
                     {
