@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Text;
 using LorviVio.Common;
 using LorviVio.Gui;
@@ -43,6 +44,9 @@ namespace LorviVio.Tests
             string keyName = @"Software\LorviVioTests\" + Guid.NewGuid().ToString("N");
             using (RegistryKey appKey = Registry.CurrentUser.CreateSubKey(keyName))
             {
+                string gone = Path.Combine(dir, "gone.lvp");   // a project since deleted stays in the key
+                using (RegistryKey recent = appKey.CreateSubKey("RecentProjects"))
+                    recent.SetValue("gone.lvp", gone);
                 RecentProjectMenu menu = new RecentProjectMenu(this, appKey);
                 Assert.False(menu.Enabled);
                 menu.ReorderProjects(files[0]);
@@ -55,10 +59,16 @@ namespace LorviVio.Tests
                 {
                     string[] paths = Array.ConvertAll(recent.GetValueNames(), n => (string)recent.GetValue(n));
                     Array.Sort(paths);
-                    Assert.Equal(files, paths);
+                    Assert.Equal(new[] { files[0], files[1], gone }, paths);
                 }
             }
             Registry.CurrentUser.DeleteSubKeyTree(keyName);
+        }
+
+        [Fact]
+        public void LaunchingAMissingBrowserSaysSo()
+        {
+            Assert.Equal("Internet Explorer is not installed or cannot be found.", Assert.Throws<Exception>(() => Win32.LaunchIE("http://127.0.0.1/")).Message);
         }
 
         [Fact]
@@ -76,6 +86,17 @@ namespace LorviVio.Tests
                 doc.Load(file);
                 Assert.Equal("5", doc.SelectSingleNode("/model/m:cell[@id='A1']").InnerText);
             }
+
+            // Through a text reader, or a stream that can't seek, the base64 text is read whole too.
+            MemoryStream packed = new MemoryStream();
+            using (GZipStream zip = new GZipStream(packed, CompressionMode.Compress, true))
+                zip.Write(File.ReadAllBytes(encoded), 0, (int)new FileInfo(encoded).Length);
+            packed.Position = 0;
+            NameMngXmlDocument fromReader = new NameMngXmlDocument(), fromStream = new NameMngXmlDocument();
+            fromReader.Load(new StringReader(File.ReadAllText(encoded)));
+            fromStream.Load(new GZipStream(packed, CompressionMode.Decompress));
+            Assert.Equal("5", fromReader.SelectSingleNode("/model/m:cell[@id='A1']").InnerText);
+            Assert.Equal("5", fromStream.SelectSingleNode("/model/m:cell[@id='A1']").InnerText);
 
             Assert.Throws<FormatException>(() => new NameMngXmlDocument().LoadXml("<not xml"));
         }

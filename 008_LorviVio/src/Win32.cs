@@ -42,15 +42,15 @@ namespace LorviVio
             internal System.UInt16 showWindow;
             internal System.UInt16 reserved2;
             internal IntPtr reserved3;
-            internal uint hStdInput;
-            internal uint hStdOutput;
-            internal uint hStdError;
+            internal IntPtr hStdInput;
+            internal IntPtr hStdOutput;
+            internal IntPtr hStdError;
         }
 
         public struct ProcessInfo
         {
-            internal uint hProcess;
-            internal uint hThread;
+            internal IntPtr hProcess;
+            internal IntPtr hThread;
             internal uint processId;
             internal uint threadId;
         }
@@ -74,13 +74,14 @@ namespace LorviVio
         /// <param name="url"></param>
         public static void LaunchIE(string url)
         {
-            // OpenSubKey returns null when the key is absent, and the next line then throws.
+            // OpenSubKey returns null when the key is absent.
             RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\iexplore.exe");
-            string path = key.GetValue("Path").ToString();
+            if (key == null)
+                throw new Exception("Internet Explorer is not installed or cannot be found.");
+            string path = key.GetValue("Path").ToString().TrimStart(';');
             key.Close();
 
-            // Keeps only the text before the first ';' of the Path value; an empty result leaves
-            // just the file name.
+            // Keeps only the text before the first ';' of the Path value, leading ones dropped.
             if (path.IndexOf(";") != -1) // Bug where may return ';C:\Program Files\Internet Explorer\' 
                 path = path.Substring(0, path.IndexOf(";"));
 
@@ -101,6 +102,7 @@ namespace LorviVio
             {
                 // The default value of the App Paths key holds the full executable path.
                 path = key.GetValue("").ToString();
+                key.Close();
                 Win32.CreateProcess(path, QuoteArgument(filename), workingDir);
             }
             else
@@ -120,7 +122,7 @@ namespace LorviVio
             RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\Winword.exe");
             if (key != null)
             {
-                string path = key.GetValue("Path").ToString();
+                string path = key.GetValue("Path").ToString().TrimStart(';');
                 key.Close();
 
                 if (path.IndexOf(";") != -1) // Bug where may return ';C:\Program Files\Internet Explorer\' 
@@ -159,9 +161,9 @@ namespace LorviVio
             startupInfo.showWindow = 0; 
             startupInfo.reserved2 = 0; 
             startupInfo.reserved3 = IntPtr.Zero;
-            startupInfo.hStdInput = 0; 
-            startupInfo.hStdOutput = 0; 
-            startupInfo.hStdError = 0;
+            startupInfo.hStdInput = IntPtr.Zero; 
+            startupInfo.hStdOutput = IntPtr.Zero; 
+            startupInfo.hStdError = IntPtr.Zero;
 
             return startupInfo;
         }

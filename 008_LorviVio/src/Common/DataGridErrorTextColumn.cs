@@ -19,12 +19,12 @@ namespace LorviVio.Common
                 // Checked before the plain "Error:" test, because every "Derived Error:" text also
                 // contains "Error:".
                 if (ox != null && ox.Contains("Derived Error:"))
-                    foreBrush = new SolidBrush(Color.OrangeRed);
+                    foreBrush = Brushes.OrangeRed;
                 else if (ox != null && ox.Contains("Error:"))
-                    foreBrush = new SolidBrush(Color.DarkViolet);
+                    foreBrush = Brushes.DarkViolet;
 
                 else if (ox != null && ox.Contains("NullCellReference"))
-                    foreBrush = new SolidBrush(Color.Blue);
+                    foreBrush = Brushes.Blue;
             }
             catch (Exception) { }
             finally { base.Paint(g, bounds, source, rowNum, backBrush, foreBrush, alignToRight); }

@@ -173,19 +173,22 @@ namespace LorviVio.Gui
                     // Every value is deleted and then rewritten, so the latest path is written
                     // first.
                     string[] values = projectKey.GetValueNames();
+                    object[] paths = new object[values.Length];
                     for(int i = 0; i < values.Length; i++)
+                    {
+                        paths[i] = projectKey.GetValue(values[i]);
                         projectKey.DeleteValue(values[i], false);   // Delete the existing keys
+                    }
 
                     // Uses the same name-after-last-backslash rule as GetProjects so lookup keys
                     // match value names.
                     string key = latest.Substring(latest.LastIndexOf("\\")+1);
                     projectKey.SetValue(key, latest);
 
-                    // Older entries are restored from lookup, so only paths shown in the menu
-                    // survive; names missing from lookup are not restored.
+                    // Older entries are restored as they were read, shown in the menu or not.
                     for(int i = 0; i < values.Length; i++)
                         if(values[i] != key)
-                            projectKey.SetValue(values[i], lookup[values[i]]);
+                            projectKey.SetValue(values[i], paths[i]);
 
                 }
                 catch(Exception){}

@@ -39,6 +39,14 @@ namespace LorviVio.Xml
         public override void Load(Stream inStream)
         {
             // Custom handling for base64 dumps. This could also be used in a decent method (ie. check for encoding data)
+            // A stream that can't seek is copied first, so the decoder can read it again.
+            if (!inStream.CanSeek)
+            {
+                MemoryStream copy = new MemoryStream();
+                inStream.CopyTo(copy);
+                copy.Position = 0;
+                inStream = copy;
+            }
             try { base.Load(inStream); }
             catch { DecodeAndLoad(inStream); }
 
@@ -48,8 +56,9 @@ namespace LorviVio.Xml
         public override void Load(TextReader txtReader)
         {
             // Custom handling for base64 dumps. This could also be used in a decent method (ie. check for encoding data)
-            try { base.Load(txtReader); }
-            catch { LoadB64(txtReader.ReadToEnd()); }
+            string text = txtReader.ReadToEnd();
+            try { base.Load(new StringReader(text)); }
+            catch { LoadB64(text); }
 
             SetNsManager();
         }
