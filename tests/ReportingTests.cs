@@ -55,6 +55,11 @@ namespace LorviVio.Tests
             Assert.Equal("Could not publish report.", Assert.Throws<Exception>(() => new CostReport(null).Publish()).Message);
         }
 
+        class PercentChartBuilder : ChartBuilder
+        {
+            public void AddPercentages(Chart chart, DataTable table) { AddSeriesAsPercentage(chart, table); }
+        }
+
         [Fact]
         public void ChartBuilderDrawsColumnLineAndPieCharts()
         {
@@ -88,6 +93,16 @@ namespace LorviVio.Tests
             Assert.Equal(3700.0 * 100 / 3800, pie.Series[0].Points[0].YValues[0], 10);
 
             Assert.Null(ChartBuilder.CreateThumb(Path.Combine(dir, "missing.jpg")));
+
+            // Percentages of whole numbers: 1 of 4 is 25 %.
+            DataTable counts = new DataTable();
+            counts.Columns.Add("Year", typeof(string));
+            counts.Columns.Add("Jobs", typeof(int));
+            counts.Rows.Add("2026", 1);
+            counts.Rows.Add("2027", 3);
+            Chart percent = new Chart();
+            new PercentChartBuilder().AddPercentages(percent, counts);
+            Assert.Equal(25.0, percent.Series[0].Points[0].YValues[0], 10);
         }
     }
 }

@@ -519,7 +519,7 @@ namespace LorviVio.Reporting
 				for (int i = 0; i < table.Rows.Count; i++)
 					sum += Math.Abs(Convert.ToDouble(table.Rows[i][col]));
 				for (int i = 0; i < table.Rows.Count; i++)
-					series.Points.AddXY(table.Rows[i][0].ToString(), ((double)table.Rows[i][col] * 100) / sum);
+					series.Points.AddXY(table.Rows[i][0].ToString(), (Convert.ToDouble(table.Rows[i][col]) * 100) / sum);
 			}
 		}
 

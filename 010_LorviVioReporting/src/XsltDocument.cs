@@ -78,7 +78,7 @@ namespace LorviVio.Reporting {
 
         public void Save(string filename) {
             if (xformStream != null) {
-                using (StreamReader sr = new StreamReader(xformStream)) {
+                using (StreamReader sr = new StreamReader(xformStream, Encoding.UTF8, true, 1024, true)) {
                     // Rewinds because Transform leaves the position at the end of the written
                     // bytes.
                     xformStream.Position = 0;
