@@ -128,6 +128,8 @@ namespace LorviVio.Tests
             Host host = new Host();
             module.Browser = new ContentBrowser(module, host, module.StartPage);
             module.Browser.Navigate(null);
+            using (Host mailHost = new Host())   // a mail link shows no page, and no error
+                Assert.Empty(WithDialogs(null, () => Assert.Null(new SimpleBrowser(mailHost, "mailto:support@vendor.example").Url), f => { }));
 
             // A value typed on the page reaches the module when the browser loses the focus.
             ((HTMLDocumentClass)module.Browser.WebBrowser.Document).activeElement = new HTMLInputElementClass { id = "Inputs_B3", type = "text", value = "bronze" };

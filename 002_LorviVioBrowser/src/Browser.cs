@@ -40,7 +40,7 @@ namespace LorviVio.Browser
 		/// </summary>
 		public static string GetFilenameFromUrl(string url)
 		{
-			int separator = url.LastIndexOfAny(new char[] { '/', '\\' }) + 1;
+			int separator = url.Split('#')[0].LastIndexOfAny(new char[] { '/', '\\' }) + 1;
 			string tempUrl;
 			if (url.Contains("#"))
 				tempUrl = url.Substring(separator, url.IndexOf("#") - separator);
@@ -167,8 +167,10 @@ namespace LorviVio.Browser
             finally
             {
                 // Keeps the text after the last '/', for example "help/intro.htm" becomes
-                // "intro.htm". With no '/', LastIndexOf gives -1 and the whole URL is kept.
-                abvUrl = displayedUrl.Substring(displayedUrl.LastIndexOf("/") + 1);
+                // "intro.htm". With no '/', LastIndexOf gives -1 and the whole URL is kept. With no
+                // URL shown yet there is none.
+                if (displayedUrl != null)
+                    abvUrl = displayedUrl.Substring(displayedUrl.LastIndexOf("/") + 1);
 
                 host.CursorState = Cursor.Ready;
             }
@@ -283,7 +285,8 @@ namespace LorviVio.Browser
 					expiration = DateTime.Now.AddMilliseconds(500);
 					// Recomputed after every handled load so AbbreviatedUrl follows navigations
 					// that did not go through Navigate, such as links, Back and Forward.
-					abvUrl = displayedUrl.Substring(displayedUrl.LastIndexOf("/")+1);
+					if (displayedUrl != null)
+						abvUrl = displayedUrl.Substring(displayedUrl.LastIndexOf("/")+1);
 					host.CursorState = Cursor.Ready;
 				}
 				
