@@ -29,9 +29,11 @@ namespace LorviVio.Tests
         public void StartAsksToRegisterAndTheLicenseServerRefuses()
         {
             Player.Player player = NewPlayer();
-            List<string> seen = ContentModuleTests.WithDialogs(player, player.Start, f => { });
+            List<string> texts = new List<string>();
+            List<string> seen = ContentModuleTests.WithDialogs(player, player.Start, f => texts.AddRange(f.Controls.OfType<TextBox>().Select(t => t.Text)));
 
             Assert.Equal("MessageBoxForm: Please Register", seen[0]);
+            Assert.Contains("Internet Explorer is not installed or cannot be found.", texts);   // registering opens it
             Assert.Equal("StartupDialog: LorviVio Player", seen.Last());
             Assert.False(player.Licensed);
             Assert.Null(player.License);
