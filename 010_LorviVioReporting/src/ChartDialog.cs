@@ -40,9 +40,10 @@ namespace LorviVio.Reporting
 			// A null chart, or the one already shown, leaves the controls unchanged.
 			if (c != null && c != this.chart)
 			{
-				// Drops the placeholder chart built in InitializeComponent, so only the new chart
-				// fills the window.
+				// Drops and releases the placeholder chart built in InitializeComponent, so only the
+				// new chart fills the window.
 				base.Controls.Remove(this.chart);
+				this.chart.Dispose();
 				c.Dock = DockStyle.Fill;
 				base.Controls.Add(c);
 			}
