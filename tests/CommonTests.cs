@@ -89,8 +89,9 @@ namespace LorviVio.Tests
 
             // Through a text reader, or a stream that can't seek, the base64 text is read whole too.
             MemoryStream packed = new MemoryStream();
+            byte[] encodedBytes = File.ReadAllBytes(encoded);
             using (GZipStream zip = new GZipStream(packed, CompressionMode.Compress, true))
-                zip.Write(File.ReadAllBytes(encoded), 0, (int)new FileInfo(encoded).Length);
+                zip.Write(encodedBytes, 0, encodedBytes.Length);
             packed.Position = 0;
             NameMngXmlDocument fromReader = new NameMngXmlDocument(), fromStream = new NameMngXmlDocument();
             fromReader.Load(new StringReader(File.ReadAllText(encoded)));

@@ -665,7 +665,6 @@ namespace LorviVio.Player
 			if(Content.ActiveContent != null && this.id == Content.ActiveContent.Id)
 				throw new Exception("You cannot uninstall the active content module. Please close your project before uninstalling.");
 
-			RegistryKey progUninstall = null;
 			RegistryKey uninstall = null;
 
 			try
@@ -707,7 +706,6 @@ namespace LorviVio.Player
 			}
 			finally
 			{
-				if(progUninstall != null) progUninstall.Close();
 				if(uninstall != null) uninstall.Close();
 			}
 
