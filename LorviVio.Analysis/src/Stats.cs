@@ -41,25 +41,25 @@ namespace LorviVio.Analysis {
 
 		#region GEOMETRIC MEANS 
 		public static double GeoMean(double[] numbers) {
-			double sum = 1;
+			double product = 1;
 			foreach (double d in numbers)
-				sum *= d;
+				product *= d;
 			// This takes the nth root of the product of all values. Any zero makes the result 0.
-			return Math.Pow(sum, 1.0 / numbers.Length);
+			return Math.Pow(product, 1.0 / numbers.Length);
 		}
 
 		public static double GeoMean(int[] numbers) {
-			double sum = 1;
+			double product = 1;
 			foreach (int d in numbers)
-				sum *= d;
-			return Math.Pow(sum, 1.0 / numbers.Length);
+				product *= d;
+			return Math.Pow(product, 1.0 / numbers.Length);
 		}
 		
 		public static decimal GeoMean(decimal[] numbers) {
-			decimal sum = 1;
+			decimal product = 1;
 			foreach (decimal d in numbers)
-				sum *= d;
-			return Convert.ToDecimal(Math.Pow((double)sum, 1.0 / numbers.Length));
+				product *= d;
+			return Convert.ToDecimal(Math.Pow((double)product, 1.0 / numbers.Length));
 		}
 		#endregion
 
@@ -102,7 +102,7 @@ namespace LorviVio.Analysis {
 			else {
 				// For an odd length, integer division already gives the middle index. For example,
 				// a length of 5 gives index 2.
-				int index = Convert.ToInt32(Decimal.Truncate(numbers.Length / 2));
+				int index = numbers.Length / 2;
 				median = numbers[index];
 			}
 			return median;
@@ -119,7 +119,7 @@ namespace LorviVio.Analysis {
 				median = (numbers[middle - 1] + numbers[middle]) / 2;
 			}
 			else {
-				int index = Convert.ToInt32(Decimal.Truncate(numbers.Length / 2));
+				int index = numbers.Length / 2;
 				median = numbers[index];
 			}
 			return median;
@@ -135,7 +135,7 @@ namespace LorviVio.Analysis {
 				median = (numbers[middle - 1] + numbers[middle]) / 2;
 			}
 			else {
-				int index = Convert.ToInt32(Decimal.Truncate(numbers.Length / 2));
+				int index = numbers.Length / 2;
 				median = numbers[index];
 			}
 			return median;
