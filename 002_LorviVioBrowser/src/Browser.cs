@@ -347,10 +347,9 @@ namespace LorviVio.Browser
                     case Keys.O:
                     case Keys.P:
                     case Keys.S:
-                        // Virtual key 0x11 is Ctrl. GetAsyncKeyState returns a negative value
-                        // while the key is down, so the listed letters are blocked only together
-                        // with Ctrl.
-                        if (GetAsyncKeyState(0x00000011) < 0)
+                        // GetAsyncKeyState returns a negative value while the key is down, so
+                        // the listed letters are blocked only together with Ctrl.
+                        if (GetAsyncKeyState((int)Keys.ControlKey) < 0)
                             hr = S_OK; // ctrl+A, ctrl + n, ctrl+o, ctrl+p, ctrl+s
                         break;
                 }
