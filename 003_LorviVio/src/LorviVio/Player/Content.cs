@@ -109,7 +109,7 @@ namespace LorviVio.Player
 						foreach(string t in times)
 							total += Convert.ToInt32(t);
 
-						int seconds = Convert.ToInt32(total / times.Length);
+						int seconds = total / times.Length;
 						if(preloaded.ContainsKey(id.ToString()))
 							average = new TimeSpan(0, 0, seconds / 4);
 						else
@@ -243,9 +243,9 @@ namespace LorviVio.Player
 				}
 				catch (Exception) { }
 
-				string contentOutout = Path.Combine(app.RootContentDirectory, modShortName);
-				if(!Directory.Exists(contentOutout))
-					Directory.CreateDirectory(contentOutout);
+				string contentOutput = Path.Combine(app.RootContentDirectory, modShortName);
+				if(!Directory.Exists(contentOutput))
+					Directory.CreateDirectory(contentOutput);
 
 				// Set up and run installer
 				uint processId = 0;
@@ -255,7 +255,7 @@ namespace LorviVio.Player
 						"/s " +
 						"/v\"" +
 						"/qn " +
-						"/l*vx \\\"" + contentOutout + "\\\\" + modShortName + ".log\\\" " + 
+						"/l*vx \\\"" + contentOutput + "\\\\" + modShortName + ".log\\\" " + 
 						"ALLUSERS=1 " +
 						"CMDIR=\\\"" + app.RootContentDirectory + "\"\"", null);
 				}
@@ -264,8 +264,8 @@ namespace LorviVio.Player
 					processId = Win32.CreateProcess(Environment.SystemDirectory + "\\msiexec.exe", 
 						"/i \"" + filename + "\" " +
 						"/qn " +
-						"/log \"" + Path.Combine(contentOutout, "install.log") + "\" " + 
-						"TARGETDIR=\"" + contentOutout + "\" " + 
+						"/log \"" + Path.Combine(contentOutput, "install.log") + "\" " + 
+						"TARGETDIR=\"" + contentOutput + "\" " + 
 						"ALLUSERS=1" , null);
 				}
 	
@@ -286,7 +286,7 @@ namespace LorviVio.Player
 					}
 					catch(Exception e) { MessageBox.Show(e.Message); }
 
-					string propertiesFilename = Path.Combine(contentOutout, "properties." + modShortName + ".xml");
+					string propertiesFilename = Path.Combine(contentOutput, "properties." + modShortName + ".xml");
 					if(File.Exists(propertiesFilename))
 					{
 						Content obj = new Content(app, propertiesFilename, modShortName);								

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using LorviVio.Licensing;
 using LorviVio.ServiceClient;
 
-// A dialog that that sends an error report to LorviVio technical support.
+// A dialog that sends an error report to LorviVio technical support.
 
 namespace LorviVio.Player
 {

@@ -51,7 +51,7 @@ namespace LorviVio.Player
                 // Rows are found again by their title text, so titles must be unique;
                 // Hashtable.Add throws on a duplicate.
                 this.modLookup.Add(iContent.Title, iContent);
-                ListViewItem meItem = new ListViewItem(iContent.Title);
+                ListViewItem moduleItem = new ListViewItem(iContent.Title);
                 // Version must contain a '.' and a numeric second part, or this throws. Any parts
                 // after the second are dropped, so "2.3.7" shows as "2.03".
                 string[] verArray = iContent.Version.Split('.');
@@ -59,10 +59,10 @@ namespace LorviVio.Player
                 // The minor part is padded to two digits so the version column sorts correctly as
                 // a number. For example, "1.5" becomes 1.05 and sorts before "1.10", rather than
                 // 1.5 sorting after it.
-                meItem.SubItems.Add(verArray[0] + "." + minorVer.ToString("00"));
+                moduleItem.SubItems.Add(verArray[0] + "." + minorVer.ToString("00"));
                 // This keeps only the text before the first space of the local date-time string.
                 // It relies on the culture putting a space between the date and the time.
-                meItem.SubItems.Add(iContent.ReleaseDate.ToLocalTime().ToString().Substring(0, iContent.ReleaseDate.ToLocalTime().ToString().IndexOf(" ")));
+                moduleItem.SubItems.Add(iContent.ReleaseDate.ToLocalTime().ToString().Substring(0, iContent.ReleaseDate.ToLocalTime().ToString().IndexOf(" ")));
                 
                 // This exact text is compared in moduleList_SelectedIndexChanged to decide which
                 // buttons are enabled, so keep the two in step.
@@ -72,13 +72,13 @@ namespace LorviVio.Player
                     if (iContent.License.Expires < System.DateTime.Now)
                     {
                         license = "License Expired";
-                        meItem.ForeColor = Color.Red;
+                        moduleItem.ForeColor = Color.Red;
 
                     }
                     else if (iContent.License.Expires < System.DateTime.Now.Add(new System.TimeSpan(7, 0, 0, 0)))
                     {
                         license = (iContent.License.Demo ? "Demo " : "") + "Expires on " + iContent.License.Expires.ToShortDateString();
-                        meItem.ForeColor = Color.Yellow;
+                        moduleItem.ForeColor = Color.Yellow;
                     }
                     else
                     {
@@ -94,8 +94,8 @@ namespace LorviVio.Player
                         }
                     }
                 }
-                meItem.SubItems.Add(license);
-                this.moduleList.Items.Add(meItem);
+                moduleItem.SubItems.Add(license);
+                this.moduleList.Items.Add(moduleItem);
             }
 
 
@@ -150,7 +150,7 @@ namespace LorviVio.Player
             {
                 // The module is checked again, as it may have been removed since the list was
                 // built.
-                if (Content.InstalledContent.Count != 0  && Content.IsModuleInstalled(createIt.Title) == true)
+                if (Content.InstalledContent.Count != 0  && Content.IsModuleInstalled(createIt.Title))
                 {
                     this.player.OpenContentModule(createIt, false);
                 }
