@@ -209,9 +209,9 @@ namespace LorviVio.ContentLoader
         {
             // do some cleaning to the string
             text = text.Replace(Cell.CurrencySymbol, "").Replace("%", "");
-            // Any text that still fails to parse returns -1e23, the same number as Bogus, so ISERR
-            // reports it. "%" is removed without dividing by 100, so "50%" gives 50.
-            double value = -1e23;
+            // Any text that still fails to parse returns Bogus, so ISERR reports it. "%" is removed
+            // without dividing by 100, so "50%" gives 50.
+            double value = Bogus;
             try
             {
                 // Parses with the current culture's separators. Only FormatException is caught, so
@@ -573,7 +573,7 @@ namespace LorviVio.ContentLoader
 
         public static double EXP(double number)
         {
-            return Math.Pow(2.718281828459045, number);
+            return Math.Pow(Math.E, number);
         }
 
         public static double FLOOR(double number, double multiple)
@@ -584,7 +584,7 @@ namespace LorviVio.ContentLoader
 
         public static double LN(double number)
         {
-            return Math.Log(number, 2.718281828459045);
+            return Math.Log(number, Math.E);
         }
 
         public static double LOG(double number, double logBase)
@@ -735,7 +735,7 @@ namespace LorviVio.ContentLoader
             }
             else // odd amount
             {
-                int index = Convert.ToInt32(decimal.Truncate(values.Length / 2));
+                int index = values.Length / 2;
                 median = values[index];
             }
             return median;
@@ -994,7 +994,7 @@ namespace LorviVio.ContentLoader
 
         /// <summary>
         /// These literals always produce the same double, so exact == comparisons against them
-        /// hold. VALUE's failure value -1e23 equals Bogus.
+        /// hold. VALUE fails with Bogus.
         /// </summary>
         public static double Bogus { get { /*BOGUS*/return -100000000000000000000000.0; } }
         public static bool IsBogus(Cell c) { return c.RawData is double && Convert.ToDouble(c.RawData) == XCel.Bogus; }
