@@ -20,7 +20,7 @@ namespace LorviVio.ServiceClient
 		private System.Windows.Forms.TextBox passwordEdit;
 		private System.Windows.Forms.Button okButton;
 		private System.Windows.Forms.Button cancelButton;
-		private System.Windows.Forms.CheckBox checkBox;
+		private System.Windows.Forms.CheckBox authenticationCheck;
 		private System.Windows.Forms.Label activeProxyLabel;
 		private System.Windows.Forms.TextBox activeProxyEdit;
 		private System.Windows.Forms.CheckBox manualProxyCheck;
@@ -52,7 +52,7 @@ namespace LorviVio.ServiceClient
 
 			okButton.Click      += new EventHandler(okButton_Click);
 			cancelButton.Click  += new EventHandler(cancelButton_Click);
-			checkBox.Click      += new EventHandler(checkBox_Click);
+			authenticationCheck.Click += new EventHandler(authenticationCheck_Click);
 			manualProxyCheck.Click += new EventHandler(manualProxyCheck_Click);
 	
 			activeProxyEdit.Text = ps.Uri;
@@ -65,7 +65,7 @@ namespace LorviVio.ServiceClient
 			// without one leaves the box unchecked and is cleared on OK.
 			if(usernameEdit.Text != "")
 			{
-				checkBox.Checked         = true;
+				authenticationCheck.Checked = true;
 				authorizationBox.Enabled = true;
 				usernameEdit.Enabled     = true;
 				passwordEdit.Enabled     = true;
@@ -80,7 +80,7 @@ namespace LorviVio.ServiceClient
 		    string password = null;
 
 
-			if (checkBox.Checked)
+			if (authenticationCheck.Checked)
 			{
 				// A whitespace-only entry becomes an empty string, not null.
 				username = usernameEdit.Text.Trim();
@@ -116,8 +116,8 @@ namespace LorviVio.ServiceClient
 				else
 				{
 					//this all is correct, so let's save the settings.
-					ps.UserName = checkBox.Checked ? username : null;
-					ps.Password = checkBox.Checked ? password : null;
+					ps.UserName = authenticationCheck.Checked ? username : null;
+					ps.Password = authenticationCheck.Checked ? password : null;
 					// This branch also runs when manual entry is off, so the typed URL is stored
 					// regardless. A blank or whitespace-only URL is stored as null.
 					ps.ManualUri = urlEdit.Text.Trim() == "" ? null : urlEdit.Text.Trim();
@@ -167,13 +167,13 @@ namespace LorviVio.ServiceClient
 			urlEdit.Enabled = manualProxyCheck.Checked;
 		}
 
-		private void checkBox_Click(object sender, System.EventArgs e)
+		private void authenticationCheck_Click(object sender, System.EventArgs e)
 		{
 			//proxy requires user name and password, so we enable the edit boxes to allow the user to enter
 			//this information
-			authorizationBox.Enabled = checkBox.Checked;
-			usernameEdit.Enabled     = checkBox.Checked;
-			passwordEdit.Enabled     = checkBox.Checked;
+			authorizationBox.Enabled = authenticationCheck.Checked;
+			usernameEdit.Enabled     = authenticationCheck.Checked;
+			passwordEdit.Enabled     = authenticationCheck.Checked;
 			
 		}
 
@@ -199,7 +199,7 @@ namespace LorviVio.ServiceClient
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.checkBox = new System.Windows.Forms.CheckBox();
+			this.authenticationCheck = new System.Windows.Forms.CheckBox();
 			this.urlEdit = new System.Windows.Forms.TextBox();
 			this.authorizationBox = new System.Windows.Forms.GroupBox();
 			this.passwordEdit = new System.Windows.Forms.TextBox();
@@ -214,13 +214,13 @@ namespace LorviVio.ServiceClient
 			this.authorizationBox.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// checkBox
+			// authenticationCheck
 			// 
-			this.checkBox.Location = new System.Drawing.Point(12, 139);
-			this.checkBox.Name = "checkBox";
-			this.checkBox.Size = new System.Drawing.Size(350, 24);
-			this.checkBox.TabIndex = 2;
-			this.checkBox.Text = "My Proxy Server Requires a User Name and Password";
+			this.authenticationCheck.Location = new System.Drawing.Point(12, 139);
+			this.authenticationCheck.Name = "authenticationCheck";
+			this.authenticationCheck.Size = new System.Drawing.Size(350, 24);
+			this.authenticationCheck.TabIndex = 2;
+			this.authenticationCheck.Text = "My Proxy Server Requires a User Name and Password";
 			// 
 			// urlEdit
 			// 
@@ -329,7 +329,7 @@ namespace LorviVio.ServiceClient
 			this.Controls.Add(this.okButton);
 			this.Controls.Add(this.authorizationBox);
 			this.Controls.Add(this.urlEdit);
-			this.Controls.Add(this.checkBox);
+			this.Controls.Add(this.authenticationCheck);
 			this.Font = new System.Drawing.Font("Verdana", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;

@@ -428,8 +428,7 @@ namespace LorviVio.ServiceClient
                 pacUrl = ieProxySettings.autoConfigUrl;
             }
 
-            uint sessionHandle = 0;
-            sessionHandle = WinHttp.Open("LorviVio Player", 1, null, null, 0);
+            uint sessionHandle = WinHttp.Open("LorviVio Player", WinHttp.ACCESS_TYPE_NO_PROXY, null, null, 0);
             if (sessionHandle != 0)
             {
                 try
@@ -440,7 +439,7 @@ namespace LorviVio.ServiceClient
                     if (autoDetect)
                     {
                         //Find the PAC URL using WPAD
-                        autoProxyOptions.pReserved = new IntPtr(0);
+                        autoProxyOptions.pReserved = IntPtr.Zero;
                         autoProxyOptions.nReserved = 0;
                         autoProxyOptions.autoLogonIfChallenged = true;
                         autoProxyOptions.flags = WinHttp.WINHTTP_AUTOPROXY_AUTO_DETECT;
@@ -465,7 +464,7 @@ namespace LorviVio.ServiceClient
 
                     if (pacUrl != null)
                     {
-                        autoProxyOptions.pReserved = new IntPtr(0);
+                        autoProxyOptions.pReserved = IntPtr.Zero;
                         autoProxyOptions.nReserved = 0;
                         autoProxyOptions.autoLogonIfChallenged = true;
                         autoProxyOptions.flags = WinHttp.WINHTTP_AUTOPROXY_CONFIG_URL;

@@ -73,7 +73,7 @@ namespace LorviVio.ServiceClient
         {
             get
             {
-                return new Guid("00000000000000000000000000000000");
+                return Guid.Empty;
             }
         }
 

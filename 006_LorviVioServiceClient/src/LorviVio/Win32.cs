@@ -136,7 +136,7 @@ namespace LorviVio
 			si.flags = 0;
 			si.showWindow = 0;
 			si.reserved2 = 0;
-			si.reserved3 = (IntPtr)0;
+			si.reserved3 = IntPtr.Zero;
 			si.hStdInput = IntPtr.Zero;
 			si.hStdOutput = IntPtr.Zero;
 			si.hStdError = IntPtr.Zero;
@@ -147,7 +147,7 @@ namespace LorviVio
 		{
 			SecurityAttributes sa = new SecurityAttributes();
 			sa.length = Marshal.SizeOf(sa);
-			sa.securityDescriptor = (IntPtr)0;
+			sa.securityDescriptor = IntPtr.Zero;
 			// Handles are inheritable; CreateProcess is also called with inheritHandles set to
 			// true.
 			sa.inheritHandle = true;
@@ -166,7 +166,7 @@ namespace LorviVio
 			// Substring throws ArgumentOutOfRangeException.
 			string appName = applicationName.Substring(applicationName.LastIndexOf(@"\") + 1);
 			appName = appName.Substring(0, appName.LastIndexOf(".exe"));
-			bool successful = CreateProcess(applicationName, appName + " " + commandLine,ref p_sa,ref t_sa,true,0,(IntPtr)0,startDirectory,ref si,ref pi);
+			bool successful = CreateProcess(applicationName, appName + " " + commandLine,ref p_sa,ref t_sa,true,0,IntPtr.Zero,startDirectory,ref si,ref pi);
 			Win32.GetLastError();
 			return successful;
 		}
