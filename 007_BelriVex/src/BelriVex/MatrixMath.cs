@@ -216,15 +216,15 @@ namespace BelriVex
                 // Ranges of the same shape are multiplied element by element, not by matrix
                 // product.
                 matrixResult = new double[matrix1X, matrix1Y];
-                for (int Y = 0; Y < matrix1X; Y++)
+                for (int x = 0; x < matrix1X; x++)
                 {
-                    for (int X = 0; X < matrix1Y; X++)
+                    for (int y = 0; y < matrix1Y; y++)
                     {
-                        Cell cell1 = matrix1[Y, X];
-                        Cell cell2 = matrix2[Y, X];
+                        Cell cell1 = matrix1[x, y];
+                        Cell cell2 = matrix2[x, y];
                         try
                         {
-                            matrixResult[Y, X] = System.Convert.ToDouble(cell1.RawData) * System.Convert.ToDouble(cell2.RawData);
+                            matrixResult[x, y] = System.Convert.ToDouble(cell1.RawData) * System.Convert.ToDouble(cell2.RawData);
                         }
                         catch (Exception e)
                         {
@@ -316,14 +316,14 @@ namespace BelriVex
             // error.
             double[,] matrixResult = new double[matrix.GetLength(0), matrix.GetLength(1)];
 
-            for (int Y = 0; Y < matrix.GetLength(0); Y++)
+            for (int x = 0; x < matrix.GetLength(0); x++)
             {
-                for (int X = 0; X < matrix.GetLength(1); X++)
+                for (int y = 0; y < matrix.GetLength(1); y++)
                 {
-                    Cell cell = matrix[Y, X];
+                    Cell cell = matrix[x, y];
                     try
                     {
-                        matrixResult[Y, X] = Convert.ToDouble(cell.RawData) * operand;
+                        matrixResult[x, y] = Convert.ToDouble(cell.RawData) * operand;
                     }
                     catch (Exception e)
                     {

@@ -21,18 +21,18 @@ namespace BelriVex
             try
             {
                 string data = XCel.Resolve<string>(dataModel);
-                string arrayM = XCel.Resolve<string>(arrayModel);
+                string arrayName = XCel.Resolve<string>(arrayModel);
                 // The tier is rounded to the nearest whole number before it goes into the XPath
                 // filter.
-                int tierD = System.Convert.ToInt32(XCel.Resolve<double>(tier));
+                int tierNumber = System.Convert.ToInt32(XCel.Resolve<double>(tier));
 
                 if (File.Exists(data))
                 {
                     // Drives with zero capacity and withdrawn drives are excluded, so the division
                     // below never divides by zero.
                     string xpath = string.Format("//infrastructure[@name='{0}']/../hardDrive[capacity>0][not (withdrawn)][tier={1}]",
-                        arrayM, tierD);
-                    double mp = Double.MaxValue;
+                        arrayName, tierNumber);
+                    double lowestCost = Double.MaxValue;
                     XmlNodeList nodeMatches = Xml.QueryRaw(data, xpath);
                     foreach (XmlNode node in nodeMatches)
                     {
@@ -42,9 +42,9 @@ namespace BelriVex
 
                         // Strict less-than keeps the earlier drive on a tie; with no match the
                         // result stays XCel.UnText.
-                        if (cost < mp)
+                        if (cost < lowestCost)
                         {
-                            mp = cost;
+                            lowestCost = cost;
                             resultantModel = node.Attributes["id"].Value;
                         }
                     }
@@ -67,17 +67,17 @@ namespace BelriVex
             try
             {
                 string data = XCel.Resolve<string>(dataModel);
-                string arrayM = XCel.Resolve<string>(arrayModel);
+                string arrayName = XCel.Resolve<string>(arrayModel);
                 // The list is split on commas without trimming, so a space after a comma becomes
                 // part of the id.
                 string[] disks = XCel.Resolve<string>(diskList).Split(',');
 
                 if (File.Exists(data))
                 {
-                    double mp = Double.MaxValue;
+                    double lowestCost = Double.MaxValue;
                     foreach (string diskType in disks)
                     {
-                        string xpath = string.Format("//infrastructure[@name='{0}']/../hardDrive[@id='{1}']", arrayM, diskType);
+                        string xpath = string.Format("//infrastructure[@name='{0}']/../hardDrive[@id='{1}']", arrayName, diskType);
                         // An unknown id makes node null, and the exception is returned as an
                         // "Error:" string.
                         XmlNode node = Xml.QueryRaw(data, xpath)[0];
@@ -87,9 +87,9 @@ namespace BelriVex
                         // the comparison.
                         double cost = diskPrice / diskCapacity;
 
-                        if (cost < mp)
+                        if (cost < lowestCost)
                         {
-                            mp = cost;
+                            lowestCost = cost;
                             resultantModel = diskType;
                         }
                     }

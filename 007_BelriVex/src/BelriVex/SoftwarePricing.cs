@@ -107,8 +107,6 @@ namespace BelriVex
                 
                 //Check if software is valid
                 if(StrSwName != XCel.UnText){
-                    Xml temp = new Xml();
-
                     string xpath = string.Format("(//software[@id='{0}'][array='{1}'])[1]/@model", StrSwName, StrArray);
                     string model = Xml.QueryDefault(dataModel, xpath, null);
                     LorviVio.Xml.CachedDocument docXml = Xml.GetDocument(StrDataModel);
@@ -129,8 +127,8 @@ namespace BelriVex
                                 // tiers 0, 10, 50 and capacity 30 take the tier-10 price.
                                 foreach (XmlNode price in prices)
                                 {
-                                    double teir = Double.Parse(price.Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
-                                    if (teir > tierCapacity)
+                                    double priceTier = Double.Parse(price.Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
+                                    if (priceTier > tierCapacity)
                                         break;
                                     val = string.IsNullOrEmpty(priceAttr) ?
                                         Double.Parse(price.FirstChild.Value, NumberFormatInfo.InvariantInfo) :
@@ -143,8 +141,8 @@ namespace BelriVex
                                 // rates 5 and 4 and capacity 30 give 4 × 30 = 120.
                                 foreach (XmlNode price in prices)
                                 {
-                                    double teir = Double.Parse(price.Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
-                                    if (teir > tierCapacity)
+                                    double priceTier = Double.Parse(price.Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
+                                    if (priceTier > tierCapacity)
                                         break;
                                     val = (string.IsNullOrEmpty(priceAttr) ?
                                         Double.Parse(price.FirstChild.Value, NumberFormatInfo.InvariantInfo) :
@@ -160,13 +158,13 @@ namespace BelriVex
                                 for (int i = prices.Count - 1; i >= 0; i--)
                                 {
                                     XmlNode price = prices[i];
-                                    double teir = Double.Parse(price.Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
-                                    if (teir <= tierCapacity)
+                                    double priceTier = Double.Parse(price.Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
+                                    if (priceTier <= tierCapacity)
                                     {
                                         val = (string.IsNullOrEmpty(priceAttr) ?
                                             Double.Parse(price.FirstChild.Value, NumberFormatInfo.InvariantInfo) :
                                             Double.Parse(price.Attributes[priceAttr].Value, NumberFormatInfo.InvariantInfo))
-                                            * ((i == prices.Count - 1 && teir > 0) ? Math.Truncate(tierCapacity / teir) : 1);
+                                            * ((i == prices.Count - 1 && priceTier > 0) ? Math.Truncate(tierCapacity / priceTier) : 1);
                                         break;
                                     }
                                 }
@@ -181,12 +179,12 @@ namespace BelriVex
 
                                 for (int i = prices.Count - 2; i >= 0; i--)
                                 {
-                                    double teir1 = Double.Parse(prices[i].Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
-                                    double teir2 = Double.Parse(prices[i + 1].Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
+                                    double tier1 = Double.Parse(prices[i].Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
+                                    double tier2 = Double.Parse(prices[i + 1].Attributes["tier"].Value, NumberFormatInfo.InvariantInfo);
                                     // Each lower tier takes at most its own width, tier2 − tier1;
                                     // e.g. tiers 0, 10, 50 and capacity 30 put 10 in tier 0, 20 in
                                     // tier 10 and 0 in tier 50.
-                                    amountsAddedPerTier[i] = (tierCapacity > teir1) ? Math.Min(tierCapacity - teir1 - amountsAddedPerTier[i + 1], teir2 - teir1) : 0;
+                                    amountsAddedPerTier[i] = (tierCapacity > tier1) ? Math.Min(tierCapacity - tier1 - amountsAddedPerTier[i + 1], tier2 - tier1) : 0;
                                 }
 
                                 // The total is the sum of each tier's rate times the units placed

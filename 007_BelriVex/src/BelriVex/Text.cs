@@ -39,7 +39,7 @@ namespace BelriVex
     public static double IndexCsvAsNumeric(string csv, int index)
     {
       // XCel.Bogus is returned for an out-of-range index or an item that does not parse.
-      double retVal = (double)XCel.Bogus;
+      double retVal = XCel.Bogus;
 
       string[] items = csv.Split(',');
       if (index >= 0 && index < items.Length)
@@ -47,7 +47,7 @@ namespace BelriVex
         // Parses with the current culture, unlike the invariant parse in Xml.QueryNDefault.
         if (!Double.TryParse(items[index], out retVal))
         {
-          retVal = (double)XCel.Bogus;
+          retVal = XCel.Bogus;
         }
       }
 

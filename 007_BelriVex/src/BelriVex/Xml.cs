@@ -156,7 +156,7 @@ namespace BelriVex
 
     public static double QueryNDefault(object filename, object xpath, double defaultVal)
     {
-      double retVal = (double)defaultVal;
+      double retVal = defaultVal;
       // A null default keeps a missing value as null, so it fails the match below and the caller's
       // default is used.
       string temp = Xml.QueryDefault(filename, xpath, null);
