@@ -82,7 +82,7 @@ namespace LorviVio
             key.Close();
 
             // Keeps only the text before the first ';' of the Path value, leading ones dropped.
-            if (path.IndexOf(";") != -1) // Bug where may return ';C:\Program Files\Internet Explorer\' 
+            if (path.IndexOf(";") != -1)
                 path = path.Substring(0, path.IndexOf(";"));
 
             // The folder found is also used as the working directory.
@@ -125,7 +125,7 @@ namespace LorviVio
                 string path = key.GetValue("Path").ToString().TrimStart(';');
                 key.Close();
 
-                if (path.IndexOf(";") != -1) // Bug where may return ';C:\Program Files\Internet Explorer\' 
+                if (path.IndexOf(";") != -1)
                     path = path.Substring(0, path.IndexOf(";"));
 
                 // Word starts in the folder of the document it opens.

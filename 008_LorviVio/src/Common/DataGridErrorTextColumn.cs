@@ -15,15 +15,15 @@ namespace LorviVio.Common
         {
             try
             {
-                string ox = GetColumnValueAtRow(source, rowNum) as string;
+                string text = GetColumnValueAtRow(source, rowNum) as string;
                 // Checked before the plain "Error:" test, because every "Derived Error:" text also
                 // contains "Error:".
-                if (ox != null && ox.Contains("Derived Error:"))
+                if (text != null && text.Contains("Derived Error:"))
                     foreBrush = Brushes.OrangeRed;
-                else if (ox != null && ox.Contains("Error:"))
+                else if (text != null && text.Contains("Error:"))
                     foreBrush = Brushes.DarkViolet;
 
-                else if (ox != null && ox.Contains("NullCellReference"))
+                else if (text != null && text.Contains("NullCellReference"))
                     foreBrush = Brushes.Blue;
             }
             catch (Exception) { }

@@ -41,11 +41,11 @@ namespace LorviVio.Common
                     hitCol = hit.Column;
 
                     // Toggling Active off then on makes the new text show for the new cell.
-                    if (toolTip.Active == true)
+                    if (toolTip.Active)
                         toolTip.Active = false;
 
                     // The tip text comes from the host for the hovered row and column.
-                    toolTip.SetToolTip(this as Control, parent.GetTip(hitRow, hitCol));
+                    toolTip.SetToolTip(this, parent.GetTip(hitRow, hitCol));
                     toolTip.Active = true;
                 }
             }

@@ -69,7 +69,7 @@ namespace LorviVio.Gui
 
             // Create a projectkey to make sure there is a place to keep this in the registry. This is based on a
             // key that we will use for storing recently selected projects. We don't want to put this in the main section of the registry
-            // because we don't know they used (or why0 the dictionary and this creates its own recent register within their existing
+            // because we don't know they used (or why) the dictionary and this creates its own recent register within their existing
             // registry location.
             lookup = new System.Collections.Hashtable();
             // Looks for an existing RecentProjects subkey so it can be opened writable instead of
@@ -85,7 +85,7 @@ namespace LorviVio.Gui
                 }
 
             // If we can't find it, create it...
-            if(found != true)
+            if(!found)
                 projectKey = applicationKey.CreateSubKey("RecentProjects");
             else
                 projectKey = applicationKey.OpenSubKey("RecentProjects", true);
@@ -146,8 +146,8 @@ namespace LorviVio.Gui
                             // A duplicate name makes Add throw; the inner catch skips only that
                             // entry.
                             lookup.Add(name, file); 
-                            MenuItem ts = this.MenuItems.Add(name);
-                            ts.Click += new EventHandler(this.OnSubItemClick);
+                            MenuItem projectItem = this.MenuItems.Add(name);
+                            projectItem.Click += new EventHandler(this.OnSubItemClick);
                         }
                     }
                     catch(Exception){}

@@ -121,9 +121,9 @@ namespace LorviVio.Xml
 
         private void DecodeAndLoad(string filename)
         {
-            using (StreamReader ows = File.OpenText(filename))
+            using (StreamReader reader = File.OpenText(filename))
             {
-                LoadB64(ows.ReadToEnd());
+                LoadB64(reader.ReadToEnd());
             }
         }
 
@@ -136,17 +136,17 @@ namespace LorviVio.Xml
             // read.
             byte[] streamData = new byte[inStream.Length];
             int read = inStream.Read(streamData, 0, (int)inStream.Length);
-            UTF8Encoding mparse = new UTF8Encoding();
+            UTF8Encoding utf8 = new UTF8Encoding();
 
-            LoadB64(mparse.GetString(streamData, 0, read));
+            LoadB64(utf8.GetString(streamData, 0, read));
         }
 
         private void LoadB64(string b64)
         {
             // Specifically the reader hack
-            Byte[] parse = Convert.FromBase64String(b64);
-            UTF8Encoding mparse = new UTF8Encoding();
-            string xml = mparse.GetString(parse);
+            Byte[] docBytes = Convert.FromBase64String(b64);
+            UTF8Encoding utf8 = new UTF8Encoding();
+            string xml = utf8.GetString(docBytes);
 
             base.LoadXml(xml);
         }
