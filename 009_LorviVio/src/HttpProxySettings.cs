@@ -149,8 +149,7 @@ namespace LorviVio
         private void UseWinHttp(string agentName)
         {
             //Get manually set proxy (if any)
-            WinHttp.CURRENT_USER_IE_PROXY_CONFIG proxyInfo;
-            proxyInfo = new WinHttp.CURRENT_USER_IE_PROXY_CONFIG();
+            WinHttp.CURRENT_USER_IE_PROXY_CONFIG proxyInfo = new WinHttp.CURRENT_USER_IE_PROXY_CONFIG();
             // On failure, autoDetect stays false and pacUrl stays null, so neither the auto-detect
             // pass nor the PAC pass below runs.
             if (WinHttp.GetIEProxyConfigForCurrentUser(ref proxyInfo))
@@ -166,22 +165,19 @@ namespace LorviVio
             }
 
             //Get autodetect/PAC info
-            uint hSession = 0;
             uint hConnect = 0;
             // Only the auto-proxy lookups below use this session. The manual settings have already
             // been read.
-            hSession = WinHttp.Open(agentName, WinHttp.ACCESS_TYPE_NO_PROXY, null, null, 0);
+            uint hSession = WinHttp.Open(agentName, WinHttp.ACCESS_TYPE_NO_PROXY, null, null, 0);
             if (hSession != 0)
             {
 
-                WinHttp.AUTOPROXY_OPTIONS options;
-                options = new WinHttp.AUTOPROXY_OPTIONS();
-                WinHttp.PROXY_INFO proxy;
-                proxy = new WinHttp.PROXY_INFO();
+                WinHttp.AUTOPROXY_OPTIONS options = new WinHttp.AUTOPROXY_OPTIONS();
+                WinHttp.PROXY_INFO proxy = new WinHttp.PROXY_INFO();
 
                 if (autoDetect)
                 {
-                    options.pReserved = new IntPtr(0);
+                    options.pReserved = IntPtr.Zero;
                     options.nReserved = 0;
                     options.autoLogonIfChallenged = true;
                     options.flags = WinHttp.WINHTTP_AUTOPROXY_AUTO_DETECT;
@@ -213,7 +209,7 @@ namespace LorviVio
                 {
                     // The same options struct is reused from the auto-detect pass, so every field
                     // is set again to clear the auto-detect flags.
-                    options.pReserved = new IntPtr(0);
+                    options.pReserved = IntPtr.Zero;
                     options.nReserved = 0;
                     options.autoLogonIfChallenged = true;
                     options.flags = WinHttp.WINHTTP_AUTOPROXY_CONFIG_URL;
