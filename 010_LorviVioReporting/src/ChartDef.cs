@@ -105,11 +105,11 @@ namespace LorviVio.Reporting
 				threshold = 0;
 
 				// Series
-				XmlNodeList seriesNode = chartNode.SelectNodes("series");
+				XmlNodeList seriesNodes = chartNode.SelectNodes("series");
 				EnumConverter converter = new EnumConverter(typeof(ChartDef.Series.PlotType));
 				// Each series needs "yaxis" and "type" attributes; "type" must be a PlotType name
 				// or the converter throws. A missing "format" falls back to FormatDecimal.
-				foreach (XmlNode node in seriesNode)
+				foreach (XmlNode node in seriesNodes)
 					this.AddSeries(new Series(node.Attributes["yaxis"].Value, (node.Attributes["format"] == null ? ChartBuilder.FormatDecimal : node.Attributes["format"].Value),  (ChartDef.Series.PlotType)converter.ConvertFromString(node.Attributes["type"].Value)));
 			}
 		}

@@ -42,10 +42,10 @@ namespace LorviVio.Reporting
 			{
 				// Drops and releases the placeholder chart built in InitializeComponent, so only the
 				// new chart fills the window.
-				base.Controls.Remove(this.chart);
+				this.Controls.Remove(this.chart);
 				this.chart.Dispose();
 				c.Dock = DockStyle.Fill;
-				base.Controls.Add(c);
+				this.Controls.Add(c);
 			}
 			this.chart = c;
 		}
@@ -70,7 +70,7 @@ namespace LorviVio.Reporting
 			Series series2 = new Series();
 			this.chart = new Chart();
 			this.chart.BeginInit();
-			base.SuspendLayout();
+			this.SuspendLayout();
 			chartArea.Name = "Default";
 			this.chart.ChartAreas.Add(chartArea);
 			this.chart.Dock = DockStyle.Fill;
@@ -92,20 +92,20 @@ namespace LorviVio.Reporting
 			this.chart.Size = new Size(632, 406);
 			this.chart.TabIndex = 0;
 			this.chart.Text = "Chart";
-			base.AutoScaleDimensions = new SizeF(6f, 13f);
-			base.AutoScaleMode = AutoScaleMode.Font;
-			base.ClientSize = new Size(632, 406);
-			base.Controls.Add(this.chart);
-			base.DoubleBuffered = true;
-			base.MaximizeBox = false;
-			base.MinimizeBox = false;
-			base.Name = "ChartDialog";
-			base.ShowIcon = false;
-			base.ShowInTaskbar = false;
-			base.StartPosition = FormStartPosition.CenterParent;
+			this.AutoScaleDimensions = new SizeF(6f, 13f);
+			this.AutoScaleMode = AutoScaleMode.Font;
+			this.ClientSize = new Size(632, 406);
+			this.Controls.Add(this.chart);
+			this.DoubleBuffered = true;
+			this.MaximizeBox = false;
+			this.MinimizeBox = false;
+			this.Name = "ChartDialog";
+			this.ShowIcon = false;
+			this.ShowInTaskbar = false;
+			this.StartPosition = FormStartPosition.CenterParent;
 			this.Text = "Chart";
 			this.chart.EndInit();
-			base.ResumeLayout(false);
+			this.ResumeLayout(false);
 		}
 	}
 }

@@ -101,7 +101,7 @@ namespace LorviVio.Reporting {
 
         }
 
-        public void SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions) {; }
+        public void SetInterfaceSafetyOptions(ref Guid riid, int dwOptionSetMask, int dwEnabledOptions) { }
 
         public Report(string name, string filename) {
             reportName = name;
@@ -164,7 +164,6 @@ namespace LorviVio.Reporting {
             IDocument retval;
 
             try {
-                doc = null;
                 // With a null filename, or no templates, doc stays null and Save throws; the catch
                 // below wraps that as a publish failure.
                 if (filename != null) {
@@ -183,7 +182,7 @@ namespace LorviVio.Reporting {
                     }
                 }
                 doc.Save(filename);
-                retval = (IDocument) doc;
+                retval = doc;
             } catch (Exception e){
                 throw new Exception("Could not publish report.",e);
             }
@@ -198,9 +197,9 @@ namespace LorviVio.Reporting {
 
         protected void CleanHtml(string htmlFilePath) {
             string htmlString = "";
-            using (StreamReader str = new StreamReader(htmlFilePath, true)) {
+            using (StreamReader reader = new StreamReader(htmlFilePath, true)) {
 
-                htmlString = str.ReadToEnd();
+                htmlString = reader.ReadToEnd();
                 // Order matters: single-escaped entities are decoded first, then double-escaped
                 // ones such as &amp;lt;, and only then plain &amp;, so that &amp;lt; becomes < and
                 // not &lt;.
@@ -227,8 +226,8 @@ namespace LorviVio.Reporting {
 
                 Match m = reBadAttr.Match(htmlString);
                 while (m.Success) {
-                    string str2 = "=\"" + m.Value.Replace("&#xD;", "").Replace("\"", "").Replace("\n", "").Replace("=", "").Trim() + "\"";
-                    htmlString = htmlString.Replace(m.Value, str2);
+                    string attribute = "=\"" + m.Value.Replace("&#xD;", "").Replace("\"", "").Replace("\n", "").Replace("=", "").Trim() + "\"";
+                    htmlString = htmlString.Replace(m.Value, attribute);
                     // Searching again from the match index after each replacement catches later
                     // copies that the string-wide Replace left unchanged.
                     m = reBadAttr.Match(htmlString, m.Index);
@@ -251,8 +250,8 @@ namespace LorviVio.Reporting {
 
                     // Example: <div id="a"/> becomes <div id="a"></div>; the last two characters
                     // "/>" are removed before the closing tag is added.
-                    string str3 = m.Value.Substring(0, m.Value.Length - 2).Trim() + terminalTag;
-                    htmlString = htmlString.Replace(m.Value, str3);
+                    string closedTag = m.Value.Substring(0, m.Value.Length - 2).Trim() + terminalTag;
+                    htmlString = htmlString.Replace(m.Value, closedTag);
                     m = reTruncatedTag.Match(htmlString, m.Index);
                 }
                 m = reSplitTag.Match(htmlString);

@@ -103,46 +103,46 @@ namespace LorviVio.Reporting {
         private XmlDocument GetData(IReport report) {
             // Builds a reportValues document with one child element per value-of select in the
             // template, each holding the value the report returns for that name.
-            XmlDocument xform;
+            XmlDocument values;
             if (Progress!=null) Progress(this,new ProgressEventArgs(0,"Generating report data"));
-            xform = new XmlDocument();
-            using (StreamReader str = new StreamReader(xsltFile)) {
-                string xforms = str.ReadToEnd();
-                XmlElement rv = xform.CreateElement("reportValues");
-                xform.AppendChild(rv);
+            values = new XmlDocument();
+            using (StreamReader reader = new StreamReader(xsltFile)) {
+                string template = reader.ReadToEnd();
+                XmlElement rv = values.CreateElement("reportValues");
+                values.AppendChild(rv);
                 string strTagPat = @"xsl:value-of select=""";
                 Regex reTag = new Regex(strTagPat, RegexOptions.Compiled);
                 int tagCount = 0;
-                Match m = reTag.Match(xforms);
+                Match m = reTag.Match(template);
                 while (m.Success) {
                     // Counting pass for the progress bar; it restarts one character past the start
                     // of the last match, so it counts non-overlapping occurrences of the pattern.
-                    m = reTag.Match(xforms, m.Index + strTagPat.Length + 1);
+                    m = reTag.Match(template, m.Index + strTagPat.Length + 1);
                     tagCount++;
                 }
                 try {
                     int progress = 0;
-                    m = reTag.Match(xforms);
+                    m = reTag.Match(template);
                     while (m.Success) {
                         // The tag text runs from just after the opening quote up to the next
                         // double quote, so a select expression containing a quote is cut short.
-                        int endOfTag = xforms.IndexOf("\"", m.Index + strTagPat.Length);
-                        string tag = xforms.Substring(m.Index + strTagPat.Length, endOfTag - (m.Index + strTagPat.Length));
+                        int endOfTag = template.IndexOf("\"", m.Index + strTagPat.Length);
+                        string tag = template.Substring(m.Index + strTagPat.Length, endOfTag - (m.Index + strTagPat.Length));
                         object tagValue = null;
                         try {
                             tagValue = report.GetTagValue(tag);
                             // CreateElement throws for a tag that is not a valid XML name (for
                             // example one containing "/" or "@"); the catch below records it as a
                             // problem and moves on.
-                            XmlElement xe = xform.CreateElement(tag);
-                            xe.AppendChild(xform.CreateTextNode(tagValue.ToString()));
+                            XmlElement xe = values.CreateElement(tag);
+                            xe.AppendChild(values.CreateTextNode(tagValue.ToString()));
                             rv.AppendChild(xe);
                         } catch (Exception x) {
                             // A missing or failing tag does not stop the report; it is collected
                             // in problems and shown through ProblemReport.
                             problems.Add("Error replacing tag, " + tag + ": " + x.Message);
                         }
-                        m = reTag.Match(xforms, m.Index + strTagPat.Length + 1);
+                        m = reTag.Match(template, m.Index + strTagPat.Length + 1);
                         // tagCount is non-zero whenever this loop runs, since both passes use the
                         // same pattern on the same text. Example: with 4 tags the reported values
                         // are 0, 25, 50, 75, and the finally block then sends 100.
@@ -154,7 +154,7 @@ namespace LorviVio.Reporting {
                     if (Progress != null) Progress(this, new ProgressEventArgs(100, ""));
                 }
             }
-            return xform;
+            return values;
         }
 
         #region IDisposable Members
